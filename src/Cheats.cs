@@ -1,0 +1,6 @@
+using Data;
+using UnityEngine;
+
+public class Cheats : BehaviourSingleton<Cheats>
+{
+}
