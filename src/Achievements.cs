@@ -95,8 +95,7 @@ public class Achievements : BehaviourSingleton<Achievements> {
     }
 
     public int GetMaxRating() {
-        // Always returns 0 and does not read TopRating.
-        return 0;
+        return Get("TopRating");
     }
     public void SetSeenShip(int value) {
         Set("ShipSeen", value);

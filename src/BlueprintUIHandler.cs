@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Data;
-using ShipBuilding;
 using ShipBuilding.Modules;
 
 public class BlueprintUIHandler : MonoBehaviour{

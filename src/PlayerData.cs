@@ -1,9 +1,6 @@
 using UnityEngine;
-using ShipBuilding.Parts;
 using System.Collections.Generic;
 using System.Linq;
-using EnumExtension;
-using UI.Hangar;
 using Newtonsoft.Json;
 using Debug = System.Diagnostics.Debug;
 

@@ -1,4 +1,3 @@
-using UI.Hangar.ShipBuilding;
 using Newtonsoft.Json;
 /// <summary>
 /// One battle's stats; the field names are used as they stand.

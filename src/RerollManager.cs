@@ -68,7 +68,7 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
 
         // Before the first-battle state the rival is a fixed ship from the first-time flow and the
         // battle starts at once, without a reroll screen.
-        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FirstTimeState.FIRST_BATTLE_READY)
+        if (BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() < FirstTimeFlow.FlowState.FirstBattleReady)
         {
             EventManager.Send(new BattleManager.StartBattleEvent()
             {
@@ -254,7 +254,7 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
                 Destroy(m_ship.gameObject);
                 m_ship = null;
                 m_animator.Play("RerollIconsHide");
-                BehaviourSingleton<AnalyticsManager>.Instance.TrackCurrencyUse("Reroll", m_rerollPrice);
+                BehaviourSingleton<AnalyticsManager>.Instance.TrackCurrencyUse("Reroll", m_rerollPrice, 0);
             }
 
             m_rerollButton.interactable = false;

@@ -90,7 +90,7 @@ public class ShipInfoPanel : MonoBehaviour, IPointerDownHandler, IPointerUpHandl
     {
         // Content is hidden until the first-time flow reaches the first-battle state and rechecked
         // every frame.
-        m_canShow = BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FirstTimeState.FIRST_BATTLE_READY;
+        m_canShow = BehaviourSingleton<FirstTimeFlow>.Instance.GetCurrentState() >= FirstTimeFlow.FlowState.FirstBattleReady;
         m_content.SetActive(m_canShow);
     }
 

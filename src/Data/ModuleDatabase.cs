@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ShipBuilding.Modules;
-using EnumExtension;
 
 namespace Data
 {
@@ -98,7 +97,7 @@ namespace Data
             {
                 // Bitwise test, so a module with several category flags is returned for each of
                 // them, and a combined category argument matches any of its flags.
-                if ((m.gategory & category) > 0)
+                if ((m.category & category) > 0)
                 {
                     moduleList.Add(m);
                 }

@@ -1,0 +1,7 @@
+namespace ShipBuilding.Modules
+{
+    public class Laser : Gun
+    {
+        public float duration;
+    }
+}

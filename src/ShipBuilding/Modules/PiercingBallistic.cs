@@ -1,0 +1,7 @@
+namespace ShipBuilding.Modules
+{
+    public class PiercingBallistic : Gun
+    {
+        public float damageDropOff;
+    }
+}

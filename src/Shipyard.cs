@@ -1,0 +1,101 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The player's ship slots as the server sent them, with their repair timers and durabilities.
+/// </summary>
+public class Shipyard : BehaviourSingleton<Shipyard>
+{
+    public class SlotData
+    {
+        public string main;
+        public string support = string.Empty;
+        public string playerName;
+    }
+
+    public class ShipBuiltEvent : EventManager.IEvent { }
+
+    public class ShipSoldEvent : EventManager.IEvent { }
+
+    private readonly List<SlotData> m_slots = new List<SlotData>();
+    private Dictionary<int, float> m_timers = new Dictionary<int, float>();
+    private Dictionary<int, int> m_durabilities = new Dictionary<int, int>();
+
+    protected override void Awake()
+    {
+        base.Awake();
+        if (!m_isDestroyed)
+        {
+            EventManager.Attach<ServerManager.ShipsLoadedEvent>(OnShipsLoaded);
+            EventManager.Attach<ServerManager.TimersLoadedEvent>(OnTimersLoaded);
+            EventManager.Attach<ServerManager.ShipPurchaseEvent>(OnShipPurchased);
+            EventManager.Attach<ServerManager.ShipSellEvent>(OnShipSold);
+        }
+    }
+
+    private void OnDestroy()
+    {
+        if (!m_isDestroyed)
+        {
+            EventManager.Detach<ServerManager.ShipsLoadedEvent>(OnShipsLoaded);
+            EventManager.Detach<ServerManager.TimersLoadedEvent>(OnTimersLoaded);
+            EventManager.Detach<ServerManager.ShipPurchaseEvent>(OnShipPurchased);
+            EventManager.Detach<ServerManager.ShipSellEvent>(OnShipSold);
+        }
+    }
+
+    /// <summary>
+    /// Each entry is a SlotData JSON, or empty for a slot without a ship.
+    /// </summary>
+    private void OnShipsLoaded(ServerManager.ShipsLoadedEvent e)
+    {
+        m_slots.Clear();
+        foreach (string slot in e.ships)
+        {
+            m_slots.Add(string.IsNullOrEmpty(slot) ? null : Newtonsoft.Json.JsonConvert.DeserializeObject<SlotData>(slot));
+        }
+    }
+
+    private void OnTimersLoaded(ServerManager.TimersLoadedEvent e)
+    {
+        if (Application.loadedLevelName == "LoadShipyard" || Application.loadedLevelName == "IntroScene")
+        {
+            BehaviourSingleton<UI.Doors>.Instance.CloseAndChangeScene("PlayerMenu");
+        }
+    }
+
+    private void OnShipPurchased(ServerManager.ShipPurchaseEvent e)
+    {
+        if (e.success)
+        {
+            EventManager.Send(new ShipBuiltEvent());
+        }
+    }
+
+    private void OnShipSold(ServerManager.ShipSellEvent e)
+    {
+        EventManager.Send(new ShipSoldEvent());
+    }
+
+    public SlotData GetSlotData(int slot)
+    {
+        return slot < m_slots.Count ? m_slots[slot] : null;
+    }
+
+    public string GetSupportShipData(int slot)
+    {
+        SlotData data = GetSlotData(slot);
+        return data != null ? data.support : string.Empty;
+    }
+
+    public void SetTimerAndDurabilities(Dictionary<int, float> timers, Dictionary<int, int> durabilities)
+    {
+        m_timers = timers;
+        m_durabilities = durabilities;
+    }
+
+    public int slotsOpen
+    {
+        get { return m_slots.Count; }
+    }
+}

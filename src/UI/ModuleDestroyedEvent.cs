@@ -1,0 +1,9 @@
+using ShipBuilding.Modules;
+
+namespace UI
+{
+    public class ModuleDestroyedEvent : EventManager.IEvent
+    {
+        public Module module;
+    }
+}

@@ -1,0 +1,118 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UI.Popup
+{
+    /// <summary>
+    /// Shows the popups, made from the prefabs the scene gives, as children of this object.
+    /// </summary>
+    public class PopupManager : BehaviourSingleton<PopupManager>
+    {
+        [SerializeField]
+        private GenericPopup m_okPopupPrefab;
+        [SerializeField]
+        private GenericPopup m_warningPopupPrefab;
+        [SerializeField]
+        private YesNoPopup m_yesNoPopupPrefab;
+        [SerializeField]
+        private YesNoPopup m_ratePopupPrefab;
+        [SerializeField]
+        private ShopPopup m_shopPrefab;
+        [SerializeField]
+        private GameObject m_loadPopup;
+
+        private readonly List<Popup> m_open = new List<Popup>();
+        private Queue<Popup> m_queue;
+
+        public void ShowOkPopup(string title, string message, string button, Action callback)
+        {
+            ShowGeneric(m_okPopupPrefab, title, message, button, callback);
+        }
+
+        public void ShowWarningPopup(string title, string message, string button, Action callback)
+        {
+            ShowGeneric(m_warningPopupPrefab, title, message, button, callback);
+        }
+
+        private void ShowGeneric(GenericPopup prefab, string title, string message, string button, Action callback)
+        {
+            GenericPopup popup = Instantiate(prefab);
+            popup.title = title;
+            popup.message = message;
+            popup.buttonText = button;
+            popup.callback = callback;
+            ShowCustomPopup(popup);
+        }
+
+        public void ShowYesNoPopup(string title, string message, string yes, string no, Action yesCallback, Action noCallback)
+        {
+            YesNoPopup popup = Instantiate(m_yesNoPopupPrefab);
+            popup.Set(title, message, yes, no, yesCallback, noCallback);
+            ShowCustomPopup(popup);
+        }
+
+        public void ShowRateGamePopup(string title, string message, string ok, string no, Action okCallback, Action noCallback)
+        {
+            YesNoPopup popup = Instantiate(m_ratePopupPrefab);
+            popup.Set(title, message, ok, no, okCallback, noCallback);
+            ShowCustomPopup(popup);
+        }
+
+        public void ShowCustomPopup(Popup popup)
+        {
+            popup.transform.SetParent(transform);
+            popup.gameObject.SetActive(true);
+            m_open.Add(popup);
+        }
+
+        /// <summary>
+        /// Shows the queued popups one after another, the next when the last one closes.
+        /// </summary>
+        public void ShowPopupQueue(Queue<Popup> queue)
+        {
+            m_queue = queue;
+            ShowCustomPopup(m_queue.Dequeue());
+        }
+
+        public void ShowShop()
+        {
+            ShowCustomPopup(Instantiate(m_shopPrefab));
+        }
+
+        public void ShowLoadPopup()
+        {
+            m_loadPopup.SetActive(true);
+        }
+
+        public void HideLoadPopup()
+        {
+            m_loadPopup.SetActive(false);
+        }
+
+        public bool IsLoading()
+        {
+            return m_loadPopup.activeSelf;
+        }
+
+        public void CloseAllClosable()
+        {
+            foreach (Popup popup in m_open.ToArray())
+            {
+                if (popup != null && popup.closable)
+                {
+                    popup.Close();
+                }
+            }
+        }
+
+        public void PopupClosed(Popup popup)
+        {
+            m_open.Remove(popup);
+            if (m_queue != null && m_queue.Count > 0)
+            {
+                ShowCustomPopup(m_queue.Dequeue());
+            }
+        }
+    }
+}
