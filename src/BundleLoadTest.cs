@@ -16,13 +16,12 @@ public class BundleLoadTest : BehaviourSingleton<BundleLoadTest> {
 
 	WWW m_www;
     AssetBundle m_assetBundle;
-    string m_url = "http://assets.example/dev/shipassets";
+    [SerializeField] string m_url = ANDROID_PROD_URL;
 
     protected override void Awake(){
         base.Awake();
         if (!m_isDestroyed)
         {
-            m_url = ANDROID_PROD_URL;
             StartCoroutine(DownloadAndCache());
         }
     }

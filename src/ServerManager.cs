@@ -23,6 +23,9 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
     [SerializeField]
     private bool m_dontLogin;
 
+    [SerializeField]
+    private bool m_useLocalServer;
+
     private string m_previousFBPermission;
     private OneParamCB m_previousCB;
     private string m_deviceID;
@@ -74,7 +77,7 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
     protected override void Awake() {
         base.Awake();
 
-        m_url = PRODUCTION_SERVER_PATH;
+        m_url = m_useLocalServer ? LOCAL_SERVER_PATH : PRODUCTION_SERVER_PATH;
 
         Debug.Log("m_url " + m_url);
 

@@ -42,8 +42,9 @@ namespace Holoville.HOTween
             tw.prop = t.GetProperty(property, flags);
             if (tw.prop == null) tw.field = t.GetField(property, flags);
             tw.type = tw.prop != null ? tw.prop.PropertyType : tw.field != null ? tw.field.FieldType : throw new ArgumentException("HOTween: " + t.Name + " has no member " + property);
-            if (s_runner == null)
+            if (s_runner == null) // first use, or the runner was destroyed (its tweens went with it)
             {
+                s_tweens.Clear();
                 var go = new GameObject("HOTween");
                 s_runner = go.AddComponent<TweenRunner>();
                 UnityEngine.Object.DontDestroyOnLoad(go);

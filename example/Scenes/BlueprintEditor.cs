@@ -1,0 +1,7 @@
+// BlueprintEditor: built by the issue that makes it work.
+public static partial class Scenes
+{
+    private static void BlueprintEditor()
+    {
+    }
+}

@@ -1,0 +1,34 @@
+// LoadAssets, the first scene: the asset bundle download, with the persistent UI that shows its error.
+using UI;
+using UI.Popup;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    private static void LoadAssets()
+    {
+        PersistentUI();
+        Make<BundleLoadTest>("BundleLoadTest", null, "m_url", serverUrl + "/dev/Android/shipassets");
+    }
+
+    /// <summary>
+    /// The doors and the popups, kept across scenes; a scene loaded again gets duplicates that
+    /// destroy themselves.
+    /// </summary>
+    private static void PersistentUI()
+    {
+        Make<Doors>("Doors", null, "m_closeTime", 0.3f);
+        GenericPopup ok = Prefab<GenericPopup>("OkPopup");
+        GenericPopup warning = Prefab<GenericPopup>("WarningPopup");
+        YesNoPopup yesNo = Prefab<YesNoPopup>("YesNoPopup");
+        YesNoPopup rate = Prefab<YesNoPopup>("RatePopup");
+        ShopPopup shop = Prefab<ShopPopup>("ShopPopup");
+        var loading = new GameObject("LoadPopup");
+        loading.SetActive(false);
+        loading.AddComponent<Text>().text = "Loading...";
+        PopupManager manager = Make<PopupManager>("PopupManager", null, "m_okPopupPrefab", ok, "m_warningPopupPrefab", warning,
+            "m_yesNoPopupPrefab", yesNo, "m_ratePopupPrefab", rate, "m_shopPrefab", shop, "m_loadPopup", loading);
+        loading.transform.SetParent(manager.transform);
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each test starts from an empty engine with its own persistent data folder (PlayerPrefs, device
+/// id, stats.json); the scenes are those the example builds.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    private static bool ms_serverStarted;
+
+    protected GameTest()
+    {
+        Host.Reset();
+        string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
+        Host.ResetPrefs();
+        Scenes.Register();
+        PlayerData.sessionId = null;
+        PlayerData.nickname = "default";
+        PlayerData.rating = 0;
+    }
+
+    public void Dispose()
+    {
+        Host.Reset();
+    }
+
+    /// <summary>
+    /// Starts the game's server stand-in in this process on port 8888, once for the test run.
+    /// </summary>
+    protected static void StartServer()
+    {
+        if (ms_serverStarted)
+        {
+            return;
+        }
+        ms_serverStarted = true;
+        MethodInfo main = Assembly.Load("GameServer").EntryPoint;
+        new Thread(() => main.Invoke(null, new object[] { new string[] { "8888" } })) { IsBackground = true }.Start();
+        Thread.Sleep(500);
+    }
+
+    /// <summary>
+    /// Runs frames (1/30 s of game time each, in real time for the requests) until the condition
+    /// holds; false after the time runs out.
+    /// </summary>
+    protected static bool RunUntil(Func<bool> condition, float seconds = 15f)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (clock.Elapsed.TotalSeconds > seconds)
+            {
+                return false;
+            }
+            Host.RunFrame(1f / 30f);
+            Thread.Sleep(2);
+        }
+        return true;
+    }
+
+    protected static void RunFrames(int count, float deltaTime = 1f / 30f)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            Host.RunFrame(deltaTime);
+        }
+    }
+
+    /// <summary>
+    /// The text of the named active object's Text, or null.
+    /// </summary>
+    protected static string TextOf(string name)
+    {
+        GameObject go = GameObject.Find(name);
+        return go == null ? null : go.GetComponent<UnityEngine.UI.Text>().text;
+    }
+}
