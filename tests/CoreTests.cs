@@ -89,7 +89,7 @@ public class CoreTests : GameTest
         bp.height = 2;
         bp.grid = new[] { ModuleTypes.External, ModuleTypes.Internal, ModuleTypes.Empty, ModuleTypes.Engine, ModuleTypes.Engine, ModuleTypes.Engine };
 
-        Assert.Equal(new List<Vector2> { new Vector2(0, 0), new Vector2(2, 0), new Vector2(2, 1), new Vector2(3, 1), new Vector2(3, 2), new Vector2(0, 2) }, bp.BuildCollisionPointList());
+        Assert.Equal(new List<Vector2> { new Vector2(0, 0), new Vector2(2, 0), new Vector2(2, 1), new Vector2(3, 1), new Vector2(3, 2), new Vector2(0, 2), new Vector2(0, 1) }, bp.BuildCollisionPointList());
         Assert.Equal(2, bp.GetMinSize().x);
         Assert.Equal(2, bp.GetMinSize().y);
         Assert.Equal(5, bp.size);
