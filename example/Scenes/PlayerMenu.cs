@@ -1,7 +1,66 @@
-// PlayerMenu: built by the issue that makes it work.
+// PlayerMenu: the menu bar's tabs and panels, the shipyard (slots, ship categories, power meter,
+// info panel, buy UI) and the profile.
+using UI;
+using UI.Popup;
+using UnityEngine;
+using UnityEngine.UI;
+
 public static partial class Scenes
 {
     private static void PlayerMenu()
     {
+        Make<Camera>("MainCamera", null).transform.position = new Vector3(0f, 0f, -10f);
+
+        var buildUI = new GameObject("BuildUI");
+        Make<ModulePicker>("ModulePicker", buildUI.transform);
+        Make<PowerMeter>("PowerMeter", buildUI.transform, "m_tweenDuration", 0.5f, "m_text", Child<Text>(buildUI.transform, "PowerText"))
+            .transform.position = new Vector3(3f, 4f, 0f);
+        ShipInfoPanel info = Make<ShipInfoPanel>("ShipInfoPanel", buildUI.transform);
+        ShipCategory category = Prefab<ShipCategory>("ShipCategory");
+        Host.Set(category, "m_button", category.gameObject.AddComponent<Button>());
+        ShipPurchaseCategorySelector categories = Make<ShipPurchaseCategorySelector>("ShipCategories", null, "m_categoryPrefab", category);
+        var buyUI = new GameObject("BuyUI");
+        ShipyardUI shipyard = Make<ShipyardUI>("ShipyardUI", null, "m_shipPrefab", Prefab<Ship>("SlotShip"), "m_buildUI", buildUI,
+            "m_buyUI", buyUI, "m_buyText", Child<Text>(buyUI.transform, "BuyText"), "m_infoPanel", info, "m_categories", categories,
+            "m_powerParticlePrefab", Prefab<PowerParticle>("PowerParticle", "m_startVelocity", 2f, "m_acceleration", 20f, "m_velocityDampen", 0.95f));
+        buildUI.transform.SetParent(shipyard.transform);
+        buyUI.transform.SetParent(shipyard.transform);
+        categories.transform.SetParent(shipyard.transform);
+        buyUI.SetActive(false);
+
+        var sprites = new Sprite[2][];
+        for (int g = 0; g < 2; g++)
+        {
+            sprites[g] = new Sprite[3];
+            for (int i = 0; i < 3; i++)
+            {
+                sprites[g][i] = Resources.Load<Sprite>((g == 0 ? "Male" : "Female") + i);
+            }
+        }
+        var genderPanel = new GameObject("GenderPanel");
+        genderPanel.SetActive(false);
+        Profile profile = Make<Profile>("Profile", null, "m_maleSprites", sprites[0], "m_femaleSprites", sprites[1], "m_panel", genderPanel);
+        genderPanel.transform.SetParent(profile.transform);
+        ProfileStats stats = Make<ProfileStats>("ProfileStats", null);
+        ProfileNavigation profileNavigation = Make<ProfileNavigation>("ProfileNavigation", null, "m_profile", profile, "m_stats", stats);
+        profile.transform.SetParent(profileNavigation.transform);
+        stats.transform.SetParent(profileNavigation.transform);
+
+        var bar = new GameObject("MenuBar");
+        ((RectTransform)bar.transform).anchoredPosition = new Vector2(0f, -108.5f);
+        System.Func<string, Button> tab = name =>
+        {
+            Button button = Child<Button>(bar.transform, name);
+            button.gameObject.AddComponent<Image>();
+            return button;
+        };
+        Button techTree = tab("TechTreeButton");
+        Make<UI.PlayerMenu>("PlayerMenu", null, "m_shipyard", shipyard, "m_profile", profileNavigation.gameObject,
+            "m_techTree", new GameObject("TechTree"), "m_social", new GameObject("Social"), "m_leaderboards", new GameObject("Leaderboards"),
+            "m_options", new GameObject("Options"), "m_ffa", new GameObject("FFA"), "m_ffaBattle", new GameObject("FFABattle"),
+            "m_menuBar", bar, "m_mainBarTransform", bar.transform, "m_retentionPopupPrefab", Prefab<RetentionPopup>("RetentionPopup"),
+            "m_profileButton", tab("ProfileButton"), "m_shipyardButton", tab("ShipyardButton"), "m_socialButton", tab("SocialButton"),
+            "m_leaderboardButton", tab("LeaderboardButton"), "m_teachTreeButton", techTree, "m_techTreeButton", techTree,
+            "m_optionsButton", tab("OptionsButton"), "m_ffaButton", tab("FFAButton"));
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Data;
 using ShipBuilding.Modules;
 using UnityEngine;
@@ -62,6 +63,26 @@ public class HelpModuleDrag : NonPersistentSingleton<HelpModuleDrag>
 /// </summary>
 public class ShipPurchaseCategorySelector : NonPersistentSingleton<ShipPurchaseCategorySelector>
 {
+    [SerializeField]
+    private UI.ShipCategory m_categoryPrefab;
+
+    /// <summary>
+    /// One entry for each category of the database's blueprints; a category opens at its lowest
+    /// level and flags the ship that opens at the player's level.
+    /// </summary>
+    private void Start()
+    {
+        foreach (IGrouping<Blueprint.ShipCategory, Blueprint> group in BlueprintDatabase.Instance.values.Where(b => b.category != Blueprint.ShipCategory.Hidden).GroupBy(b => b.category))
+        {
+            List<Blueprint> list = group.ToList();
+            bool open = list.Min(b => b.requiredLevel) <= PlayerData.playerLevel;
+            Blueprint fresh = list.Find(b => b.requiredLevel == PlayerData.playerLevel);
+            UI.ShipCategory category = Instantiate(m_categoryPrefab, transform);
+            category.name = group.Key.ToString();
+            category.Init(group.Key, list, open, open, fresh != null, fresh != null ? fresh.name : null);
+        }
+    }
+
     public void HideInstant()
     {
         gameObject.SetActive(false);

@@ -1,6 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
 using Data;
+using ShipBuilding.Modules;
+using UI;
 using UnityEngine;
 
 /// <summary>
@@ -14,11 +16,45 @@ public class ShipyardUI : NonPersistentSingleton<ShipyardUI>
     private GameObject m_buildUI;
     [SerializeField]
     private GameObject m_buyUI;
+    [SerializeField]
+    private UnityEngine.UI.Text m_buyText;
+    [SerializeField]
+    private ShipInfoPanel m_infoPanel;
+    [SerializeField]
+    private ShipPurchaseCategorySelector m_categories;
+    [SerializeField]
+    private PowerParticle m_powerParticlePrefab;
 
     private readonly List<Ship> m_ships = new List<Ship>();
     private readonly List<Ship> m_supports = new List<Ship>();
     private List<Blueprint> m_buyList = new List<Blueprint>();
     private int m_shownSlot;
+
+    /// <summary>
+    /// Shows the slot the last scene change asked for; a re-login rebuilds the slots.
+    /// </summary>
+    private void Awake()
+    {
+        m_shownSlot = Mathf.Max(0, Doors.Instance.slotToOpen);
+        EventManager.Attach<ServerManager.TimersLoadedEvent>(OnTimersLoaded);
+    }
+
+    private void OnDestroy()
+    {
+        EventManager.Detach<ServerManager.TimersLoadedEvent>(OnTimersLoaded);
+    }
+
+    private void OnTimersLoaded(ServerManager.TimersLoadedEvent e)
+    {
+        if (gameObject.activeInHierarchy)
+        {
+            ResetFrameLateHack();
+        }
+        else
+        {
+            Doors.Instance.Open();
+        }
+    }
 
     public bool isBuildDeactive()
     {
@@ -39,6 +75,9 @@ public class ShipyardUI : NonPersistentSingleton<ShipyardUI>
         BuildShips();
     }
 
+    /// <summary>
+    /// Builds every slot's ships, shows the chosen slot and opens the doors.
+    /// </summary>
     private void BuildShips()
     {
         DestroyShips();
@@ -49,6 +88,11 @@ public class ShipyardUI : NonPersistentSingleton<ShipyardUI>
             m_ships.Add(data != null ? CreateShip(data.main) : null);
             m_supports.Add(data != null && !string.IsNullOrEmpty(data.support) ? CreateShip(data.support) : null);
         }
+        ShowSlot(m_shownSlot);
+        if (!Doors.Instance.IsOpen())
+        {
+            Doors.Instance.Open();
+        }
     }
 
     private Ship CreateShip(string data)
@@ -57,6 +101,71 @@ public class ShipyardUI : NonPersistentSingleton<ShipyardUI>
         ship.transform.SetParent(transform);
         ship.LoadData(data);
         return ship;
+    }
+
+    /// <summary>
+    /// Shows a slot's ships, its info texts, the categories for an empty slot and the ship's power.
+    /// </summary>
+    public void ShowSlot(int slot)
+    {
+        m_shownSlot = slot;
+        m_buildUI.SetActive(true);
+        m_buyUI.SetActive(false);
+        for (int i = 0; i < m_ships.Count; i++)
+        {
+            Show(m_ships[i], i == slot);
+            Show(m_supports[i], i == slot);
+        }
+        Ship ship = GetShip(slot);
+        bool locked = slot >= Shipyard.Instance.slotsOpen;
+        m_infoPanel.isEmpty = ship == null && !locked;
+        m_infoPanel.isLocked = locked;
+        m_infoPanel.ship = ship;
+        m_categories.gameObject.SetActive(ship == null && !locked);
+        UpdatePower(ship);
+    }
+
+    private static void Show(Ship ship, bool shown)
+    {
+        if (ship != null)
+        {
+            ship.gameObject.SetActive(shown);
+        }
+    }
+
+    /// <summary>
+    /// The meter shows the ship's power generation over its use; each power module sends a particle to it.
+    /// </summary>
+    private void UpdatePower(Ship ship)
+    {
+        float gain = 0f;
+        float use = 0f;
+        if (ship != null)
+        {
+            foreach (Module m in ship.modules)
+            {
+                gain += m.powerGeneration;
+                use += m.powerUsage;
+                if (m.powerGeneration > 0f)
+                {
+                    Instantiate(m_powerParticlePrefab, m.transform.position, Quaternion.identity);
+                }
+            }
+        }
+        PowerMeter.Instance.UpdateMeter(gain, use, gain / use);
+    }
+
+    /// <summary>
+    /// Sends the shown slot's ship to battle; an empty or locked slot only plays the invalid sound.
+    /// </summary>
+    public void Battle()
+    {
+        if (GetShip(m_shownSlot) == null)
+        {
+            Audio.UIAudio.Instance.PlayButtonInvalid();
+            return;
+        }
+        BattleManager.Instance.GoToBattle(m_shownSlot);
     }
 
     public void DestroyShips()
@@ -90,9 +199,14 @@ public class ShipyardUI : NonPersistentSingleton<ShipyardUI>
         m_buyList = blueprints;
     }
 
+    /// <summary>
+    /// Shows the named blueprint of the buy list (the first when none is named), then opens the doors.
+    /// </summary>
     public void ShopSlotWithShip(string blueprintName)
     {
-        m_shownSlot = Mathf.Max(0, m_buyList.FindIndex(bp => bp.name == blueprintName));
+        Blueprint bp = m_buyList.Find(b => b.name == blueprintName) ?? m_buyList[0];
+        m_buyText.text = bp.bpName + " - " + bp.cost;
+        Doors.Instance.Open();
     }
 
     public Ship GetShip(int slot)
