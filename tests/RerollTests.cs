@@ -54,7 +54,6 @@ public class RerollTests : GameTest
             int hard = PlayerData.hardCurrency;
             Assert.Equal(price.ToString(), TextOf("m_rerollCostText"));
             Reroll().onClick.Invoke();
-            RunFrames(1);
             Assert.False(Reroll().interactable);
             Assert.True(RunUntil(() => Reroll().interactable));
             Assert.Equal(hard - price, PlayerData.hardCurrency);
