@@ -1,4 +1,4 @@
-// IntroScene: a new player's intro and nickname prompt.
+// IntroScene: a new player's intro and nickname prompt (its button plays the click sound).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -7,6 +7,8 @@ public static partial class Scenes
     private static void IntroScene()
     {
         Make<Text>("IntroText", null).text = "Welcome, commander. Choose your name: click NicknamePrompt Submit NAME";
-        Make<NicknamePrompt>("NicknamePrompt", null);
+        GameObject prompt = Make<NicknamePrompt>("NicknamePrompt", null).gameObject;
+        prompt.AddComponent<Button>();
+        prompt.AddComponent<Audio.AudioEventTrigger>();
     }
 }
