@@ -8,7 +8,7 @@ public class RerollTests : GameTest
     private readonly List<BattleManager.StartBattleEvent> m_starts = new List<BattleManager.StartBattleEvent>();
 
     /// <summary>
-    /// Logs a new player in through the server, builds the slots' ships and goes to battle with slot 0.
+    /// Logs a new player in through the server and goes to battle with slot 0 once the shipyard shows it.
     /// </summary>
     private void GoToBattle(int flowState = 3, bool practice = false, bool localEnemies = false)
     {
@@ -17,8 +17,7 @@ public class RerollTests : GameTest
         Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
         NicknamePrompt.Instance.Submit("Rival" + System.Environment.TickCount % 100000);
         Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
-        Scenes.Make<ShipyardUI>("ShipyardUI", null, "m_shipPrefab", Scenes.Prefab<Ship>("Ship")).ResetFrameLateHack();
-        RunFrames(2);
+        Assert.True(RunUntil(() => ShipyardUI.Instance.GetShip(0) != null));
         Achievements.Instance.Set("FlowState", flowState);
         Host.Set(ServerManager.Instance, "m_useLocalEnemies", localEnemies);
         EventManager.Attach<BattleManager.StartBattleEvent>(m_starts.Add);
