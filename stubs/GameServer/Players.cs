@@ -1,5 +1,5 @@
 // Stand-in for the game's server (local, in memory): the config it prices from, the players it keeps
-// and the built-in opponents. Nothing is written to disk; a restart forgets every player.
+// and the fleets that fill a free-for-all round. Nothing is written to disk; a restart forgets every player.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -142,16 +142,9 @@ static class BuiltIn {
     /// <summary>The support ship a blueprint with ssc &gt; 0 gets when none is posted.</summary>
     public static string DefaultSupport(string blueprint) { return Ship(blueprint, "Cannon 0 0", "Reactor 0 1"); }
 
-    /// <summary>Opponents that are always in the pool ("Challenger" names are not kept by PlayerData.InsertEnemyName).</summary>
+    /// <summary>The fleets that fill a free-for-all round ("Challenger" names are not kept by PlayerData.InsertEnemyName).</summary>
     public static readonly List<Opponent> Opponents = new List<Opponent> {
-        new Opponent { Name = "Challenger Vex", Rating = 0, Blueprint = "Scout",
-            Main = Ship("Scout", "Cannon 1 0", "Reactor 1 1", "Thruster 2 2", "ArmorPlate 2 1") },
-        new Opponent { Name = "Challenger Orin", Rating = 60, Blueprint = "Warden",
-            Main = Ship("Warden", "Cannon 1 0", "Cannon 2 0", "Reactor 1 1", "Thruster 1 3", "ArmorPlate 0 1", "ArmorPlate 3 1") },
-        new Opponent { Name = "Challenger Mara", Rating = 200, Blueprint = "Bastion",
-            Main = Ship("Bastion", "LaserBeam 2 0", "ShieldGenerator 2 2", "Reactor 1 1", "Reactor 2 1", "Thruster 1 4", "ArmorPlate 0 2"),
-            Support = DefaultSupport("Drone") },
-        new Opponent { Name = "Challenger Kade", Rating = 500, Blueprint = "Titan",
-            Main = Ship("Titan", "Railgun 1 0", "MissilePod 2 0", "ShieldGenerator 2 2", "Reactor 1 1", "Reactor 2 1", "Thruster 1 5", "Thruster 2 5", "ArmorPlate 0 2") },
+        new Opponent { Name = "Challenger Vex", Blueprint = "Scout" }, new Opponent { Name = "Challenger Orin", Blueprint = "Warden" },
+        new Opponent { Name = "Challenger Mara", Blueprint = "Bastion" }, new Opponent { Name = "Challenger Kade", Blueprint = "Titan" },
     };
 }

@@ -389,7 +389,7 @@ class Server {
     #endregion
 
     #region league battles
-    /// <summary>Other players' battle-ready ships and the built-in opponents, up to a level above the player.</summary>
+    /// <summary>Other players' battle-ready ships, up to a level above the player.</summary>
     List<Opponent> Pool(Player p) {
         var pool = new List<Opponent>();
         foreach (var o in m_byDevice.Values.Where(o => o != p && o.Nickname != ""))
@@ -397,7 +397,6 @@ class Server {
                 if (!o.Slots[i].Empty && o.Slots[i].Ready)
                     pool.Add(new Opponent { Name = o.Nickname, Rating = o.Rating, Main = o.Slots[i].Main, Support = o.Slots[i].Support,
                         Blueprint = o.Slots[i].Blueprint, Owner = o, OwnerSlot = i });
-        pool.AddRange(BuiltIn.Opponents);
         return pool.Where(o => C.blueprints.ContainsKey(o.Blueprint) && C.blueprints[o.Blueprint].lr <= p.Level + 1).ToList();
     }
 
@@ -416,7 +415,12 @@ class Server {
             p.Rerolls = 0;
         }
         var pool = Pool(p);
-        if (pool.Count == 0) return new { opponent = "empty" };
+        p.BattleSlot = slot;
+        if (pool.Count == 0) {
+            // the game fights one of its own ships (Resources/EnemyShips); the replay names its blueprint
+            p.Battle = practice ? null : new Opponent { Rating = p.Rating };
+            return new { opponent = "empty" };
+        }
         // one of the five nearest in rating, not the one shown last when there is another
         var near = pool.OrderBy(o => Math.Abs(o.Rating - p.Rating)).Take(5).ToList();
         var fresh = near.Where(o => p.LastOpponent == null || o.Main != p.LastOpponent.Main || o.Name != p.LastOpponent.Name).ToList();
@@ -424,7 +428,6 @@ class Server {
         var opponent = near[m_random.Next(near.Count)];
         p.LastOpponent = opponent;
         p.Battle = practice ? null : opponent;
-        p.BattleSlot = slot;
         return new { opponent = opponent.SlotData(), nextRerollPrice = bp.rrc * (p.Rerolls + 1), newHardValue = p.Hard };
     }
 
@@ -435,6 +438,7 @@ class Server {
         p.Battle = null;
         p.SellSlot = -1;
         string enemy = MainBlueprint(replay["enemyShip"]);
+        if (b.Blueprint == null) b.Blueprint = enemy;
         if (enemy != null && enemy != b.Blueprint) return "Cheater";
         bool won = replay["result"] != null && replay["result"].Type == JTokenType.Boolean && (bool)replay["result"];
 
