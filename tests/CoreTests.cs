@@ -56,6 +56,9 @@ public class CoreTests : GameTest
     [Fact]
     public void EnemyNamesAreKeptInARingOfFifteen()
     {
+        var statics = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+        typeof(PlayerData).GetField("ms_enemyNames", statics).SetValue(null, new List<string>());
+        typeof(PlayerData).GetField("ms_currentIndex", statics).SetValue(null, 0);
         PlayerData.InsertEnemyName("Training Dummy");
         Assert.False(PlayerPrefs.HasKey("EnemyNames"));
         for (int i = 0; i < 16; i++)

@@ -24,6 +24,21 @@ public class RerollTests : GameTest
         BattleManager.Instance.GoToBattle(0, practice);
     }
 
+    /// <summary>
+    /// Another named player on the server, whose starting ship is in the league pool.
+    /// </summary>
+    private static void AnotherPlayerInThePool()
+    {
+        StartServer();
+        using (var http = new System.Net.Http.HttpClient())
+        {
+            var login = new Dictionary<string, string> { { "deviceID", System.Guid.NewGuid().ToString() }, { "loginType", "guest" } };
+            string player = http.PostAsync("http://localhost:8888/AuthenticationServer", new System.Net.Http.FormUrlEncodedContent(login)).Result.Content.ReadAsStringAsync().Result;
+            var name = new Dictionary<string, string> { { "sessionID", (string)Newtonsoft.Json.Linq.JObject.Parse(player)["sessionID"] }, { "nickname", "Pool" + System.Environment.TickCount % 100000 } };
+            http.PostAsync("http://localhost:8888/VerifyNickname", new System.Net.Http.FormUrlEncodedContent(name)).Wait();
+        }
+    }
+
     private static bool RivalShown()
     {
         return !string.IsNullOrEmpty(TextOf("m_enemyNameText"));
@@ -42,6 +57,7 @@ public class RerollTests : GameTest
     [Fact]
     public void ServerRivalIsShownAndEachRerollPaysAndIsCountedUntilOneFight()
     {
+        AnotherPlayerInThePool();
         GoToBattle();
         Assert.True(RunUntil(RivalShown));
         Assert.True(UI.Doors.Instance.IsOpen());
