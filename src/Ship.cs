@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using Data;
 using Newtonsoft.Json;
@@ -20,6 +21,15 @@ public class Ship : MonoBehaviour
     private string m_originalData;
     private readonly List<Module> m_modules = new List<Module>();
     private List<Ship> m_enemies = new List<Ship>();
+    private readonly Dictionary<Gun, float> m_cooldowns = new Dictionary<Gun, float>();
+    private float m_shield;
+    private bool m_isStopped;
+    private bool m_isDestroyed;
+
+    /// <summary>
+    /// Seconds between ImminentExplode and the explosion.
+    /// </summary>
+    private const float EXPLODE_DELAY = 1.5f;
 
     private class ShipData
     {
@@ -196,23 +206,166 @@ public class Ship : MonoBehaviour
         m_enemies = new List<Ship>(enemies);
     }
 
+    /// <summary>
+    /// Each gun's first shot comes at a random part of its interval; the shields' absorbAmount
+    /// makes one pool that takes damage first.
+    /// </summary>
     public void StartBattle(int side)
     {
         this.side = side;
         isBeingBuilt = false;
         isGameOver = false;
+        m_shield = 0f;
+        foreach (Module m in m_modules)
+        {
+            Gun gun = m as Gun;
+            if (gun != null)
+            {
+                m_cooldowns[gun] = Random.Range(0f, gun.attackSpeed);
+            }
+            ShieldModule shield = m as ShieldModule;
+            if (shield != null)
+            {
+                m_shield += shield.absorbAmount;
+            }
+        }
     }
 
     public void ImminentExplode()
     {
+        StartCoroutine(ExplodeLater());
     }
 
     public void StopShip()
     {
+        m_isStopped = true;
     }
 
     public void RestartShip()
     {
+        m_isStopped = false;
+    }
+
+    /// <summary>
+    /// Moves toward the nearest enemy until the shortest gun reaches it; each gun fires at the
+    /// nearest enemy in its range when its interval has passed.
+    /// </summary>
+    private void Update()
+    {
+        Ship nearest = NearestEnemy();
+        if (isGameOver || m_isStopped || nearest == null)
+        {
+            return;
+        }
+        List<Gun> guns = new List<Gun>(m_cooldowns.Keys);
+        float reach = guns.Count > 0 ? float.MaxValue : 10f;
+        foreach (Gun gun in guns)
+        {
+            reach = Mathf.Min(reach, gun.range);
+        }
+        Vector3 toEnemy = nearest.transform.position - transform.position;
+        toEnemy.z = 0f;
+        if (toEnemy.magnitude > reach * 0.8f)
+        {
+            transform.position += toEnemy.normalized * (GetSpeed() * Time.deltaTime);
+        }
+        foreach (Gun gun in guns)
+        {
+            m_cooldowns[gun] -= Time.deltaTime;
+            Ship target = NearestEnemy();
+            if (isGameOver || !m_cooldowns.ContainsKey(gun) || m_cooldowns[gun] > 0f || target == null || Distance(target) > gun.range)
+            {
+                continue;
+            }
+            m_cooldowns[gun] = gun.attackSpeed;
+            Missile missile = gun as Missile;
+            for (int i = 0; i < (missile != null ? missile.missileCount : 1); i++)
+            {
+                target.TakeHit(gun);
+            }
+        }
+    }
+
+    private Ship NearestEnemy()
+    {
+        Ship nearest = null;
+        foreach (Ship enemy in m_enemies)
+        {
+            if (enemy != null && (nearest == null || Distance(enemy) < Distance(nearest)))
+            {
+                nearest = enemy;
+            }
+        }
+        return nearest;
+    }
+
+    private float Distance(Ship other)
+    {
+        Vector3 d = other.transform.position - transform.position;
+        return new Vector2(d.x, d.y).magnitude;
+    }
+
+    /// <summary>
+    /// One shot lands on the front-most module (the lowest row): the damage times the battle's
+    /// multiplier, less the module's armor (at least 1), less what the shields still absorb.
+    /// </summary>
+    private void TakeHit(Gun gun)
+    {
+        if (m_modules.Count == 0)
+        {
+            return;
+        }
+        Module module = m_modules[0];
+        foreach (Module m in m_modules)
+        {
+            if (m.cell.y < module.cell.y)
+            {
+                module = m;
+            }
+        }
+        float dmg = Mathf.Max(1f, gun.damage * BattleManager.Instance.dmgMultiplier - module.armor);
+        float absorbed = Mathf.Min(m_shield, dmg);
+        m_shield -= absorbed;
+        dmg -= absorbed;
+        module.health -= dmg;
+        DamageCounter.Instance.ShowDamageAt(module.transform.position, dmg);
+        BattleManager.Instance.LastDamageDone(gun);
+        if (module.health > 0f)
+        {
+            return;
+        }
+        EventManager.Send(new UI.ModuleDestroyedEvent { module = module });
+        m_modules.Remove(module);
+        Destroy(module.gameObject);
+        Gun lostGun = module as Gun;
+        if (lostGun != null)
+        {
+            m_cooldowns.Remove(lostGun);
+            if (!HasGuns())
+            {
+                BattleManager.Instance.GunsDestroyed(this);
+            }
+        }
+        if (m_modules.Count == 0)
+        {
+            Explode();
+        }
+    }
+
+    private IEnumerator ExplodeLater()
+    {
+        yield return new WaitForSeconds(EXPLODE_DELAY);
+        Explode();
+    }
+
+    private void Explode()
+    {
+        if (!m_isDestroyed)
+        {
+            m_isDestroyed = true;
+            BattleManager.Instance.ShipDestroyed(this);
+            Destroy(gameObject);
+        }
     }
 
     public void HideGrid(bool hide)

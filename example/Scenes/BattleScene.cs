@@ -1,7 +1,28 @@
-// BattleScene: built by the issue that makes it work.
+// BattleScene: the versus intro, the camera, the damage numbers, the tips and the result popup
+// (its panel hidden until the result; OkButton goes back to the menu); BattleManager plays the
+// battle meters on the object named UI.
+using UnityEngine;
+using UnityEngine.UI;
+
 public static partial class Scenes
 {
     private static void BattleScene()
     {
+        Make<Animator>("UI", null);
+        TextMesh damageText = Prefab<TextMesh>("DamageText");
+        damageText.gameObject.AddComponent<DamageCounterText>();
+        Make<DamageCounter>("DamageCounter", null, "m_textMeshPrefab", damageText);
+        Make<BattleIntro>("BattleIntro", null);
+        Make<BattleCameraController>("BattleCameraController", null, "m_camera", Make<Camera>("BattleCamera", null));
+        Make<TipManager>("TipManager", null);
+        var panel = new GameObject("ResultPanel");
+        panel.SetActive(false);
+        Button ok = Make<Button>("OkButton", panel.transform);
+        BattleResultPopup popup = Make<BattleResultPopup>("BattleResultPopup", null, "m_panel", panel,
+            "m_resultText", Make<Text>("ResultText", panel.transform), "m_reasonText", Make<Text>("ReasonText", panel.transform),
+            "m_rewardText", Make<Text>("RewardText", panel.transform), "m_ratingText", Make<Text>("RatingText", panel.transform),
+            "m_tipText", Make<Text>("TipText", panel.transform), "m_okButton", ok);
+        panel.transform.SetParent(popup.transform);
+        ok.onClick.AddListener(popup.OnOk);
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -87,10 +88,13 @@ public class TipManager : NonPersistentSingleton<TipManager>
 }
 
 /// <summary>
-/// The result of a battle: won or lost, why, the gains and the rating change.
+/// The result of a battle: won or lost, why, the gains and the rating change. The panel is
+/// hidden until SetStats, so the popup itself stays findable.
 /// </summary>
 public class BattleResultPopup : NonPersistentSingleton<BattleResultPopup>
 {
+    [SerializeField]
+    private GameObject m_panel;
     [SerializeField]
     private Text m_resultText;
     [SerializeField]
@@ -106,7 +110,7 @@ public class BattleResultPopup : NonPersistentSingleton<BattleResultPopup>
 
     public void SetStats(bool won, string enemy, string reason, int level, long exp, long expGain, int soft, int hard, int softGain, int hardGain, int rating, int newRating, int enemyRating, string tip)
     {
-        gameObject.SetActive(true);
+        m_panel.SetActive(true);
         m_resultText.text = (won ? "Victory" : "Defeat") + " against " + enemy;
         m_reasonText.text = reason;
         m_rewardText.text = "Level " + level + "  XP +" + expGain + "  Soft +" + softGain + "  Hard +" + hardGain;
@@ -114,9 +118,20 @@ public class BattleResultPopup : NonPersistentSingleton<BattleResultPopup>
         m_tipText.text = tip;
     }
 
+    /// <summary>
+    /// On a level-up the OK waits while the new level is shown.
+    /// </summary>
     public void DisableOkButton()
     {
         m_okButton.interactable = false;
+        m_rewardText.text += "  Level up!";
+        StartCoroutine(EnableOkLater());
+    }
+
+    private IEnumerator EnableOkLater()
+    {
+        yield return new WaitForSeconds(2f);
+        m_okButton.interactable = true;
     }
 
     public void OnOk()
