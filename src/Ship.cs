@@ -248,7 +248,7 @@ public class Ship : MonoBehaviour
 
     /// <summary>
     /// Moves toward the nearest enemy until the shortest gun reaches it; each gun fires at the
-    /// nearest enemy in its range when its interval has passed.
+    /// nearest enemy in its range when its interval has passed there.
     /// </summary>
     private void Update()
     {
@@ -271,13 +271,17 @@ public class Ship : MonoBehaviour
         }
         foreach (Gun gun in guns)
         {
-            m_cooldowns[gun] -= Time.deltaTime;
             Ship target = NearestEnemy();
-            if (isGameOver || !m_cooldowns.ContainsKey(gun) || m_cooldowns[gun] > 0f || target == null || Distance(target) > gun.range)
+            if (isGameOver || !m_cooldowns.ContainsKey(gun) || target == null || Distance(target) > gun.range)
             {
                 continue;
             }
-            m_cooldowns[gun] = gun.attackSpeed;
+            m_cooldowns[gun] -= Time.deltaTime;
+            if (m_cooldowns[gun] > 0f)
+            {
+                continue;
+            }
+            m_cooldowns[gun] += gun.attackSpeed;
             Missile missile = gun as Missile;
             for (int i = 0; i < (missile != null ? missile.missileCount : 1); i++)
             {

@@ -68,4 +68,62 @@ public class BattleTests : GameTest
         Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
         Assert.Empty(Host.Errors);
     }
+
+    [Fact]
+    public void ArmorLowersEachHit()
+    {
+        StartBattle("{\"blueprint\":\"Scout\",\"modules\":[{\"module\":\"Cannon\",\"x\":1,\"y\":0}]}", false,
+            "{\"blueprint\":\"Scout\",\"modules\":[{\"module\":\"ArmorPlate\",\"x\":1,\"y\":0},{\"module\":\"Cannon\",\"x\":1,\"y\":1}]}");
+        Module plate = Ships().Single(s => s.side == BattleManager.ENEMY_SIDE).modules[0];
+        Assert.True(RunUntil(() => plate.health < plate.maxHealth));
+
+        Assert.Equal(plate.maxHealth - (12f - plate.armor), plate.health);
+        Assert.Contains(Host.AllObjects, g => g.GetComponent<TextMesh>() != null && g.GetComponent<TextMesh>().text == "7");
+    }
+
+    [Fact]
+    public void EscapeAsksToForfeitAndForfeitLoses()
+    {
+        StartBattle();
+        Host.PressKey(KeyCode.Escape);
+        RunFrames(1);
+        GameObject.Find("YesNoPopup(Clone)").GetComponent<UI.Popup.YesNoPopup>().OnNo();
+        RunFrames(1);
+        Assert.Null(GameObject.Find("YesNoPopup(Clone)"));
+        Assert.False(ResultShown());
+
+        Host.PressKey(KeyCode.Escape);
+        RunFrames(1);
+        GameObject.Find("YesNoPopup(Clone)").GetComponent<UI.Popup.YesNoPopup>().OnYes();
+        Assert.True(RunUntil(ResultShown));
+        Assert.StartsWith("Defeat", TextOf("ResultText"));
+        Assert.Equal("Forfeit", TextOf("ReasonText"));
+        Assert.Equal(1, Achievements.Instance.Get("BattlesLost"));
+        Assert.Equal(0, Achievements.Instance.Get("WinStreak"));
+    }
+
+    [Fact]
+    public void PracticeGoesBackToTheSlotWithoutReward()
+    {
+        StartBattle(null, true);
+        int soft = PlayerData.softCurrency;
+        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu", 60f));
+
+        Assert.Equal(0, UI.Doors.Instance.slotToOpen);
+        Assert.Equal(soft, PlayerData.softCurrency);
+        Assert.False(ResultShown());
+    }
+
+    [Fact]
+    public void PauseStopsEveryShipAndContinueGoesOn()
+    {
+        StartBattle();
+        BattleManager.Instance.PauseBattle();
+        string before = string.Join(";", Ships().Select(s => s.transform.position + " " + s.GetHP()));
+        RunFrames(120);
+        Assert.Equal(before, string.Join(";", Ships().Select(s => s.transform.position + " " + s.GetHP())));
+
+        BattleManager.Instance.ContinueBattle();
+        Assert.True(RunUntil(ResultShown, 60f));
+    }
 }
