@@ -67,7 +67,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 	private Ship m_shipPrefab;
 
 	private float m_thumbnailTimer = 1f;
-	private bool m_isGameOver;
+	private bool m_isGameOver = true;
 	private int m_battleSlot;
 	private List<Ship> m_enemies;
 	private List<Ship> m_allies;
