@@ -14,13 +14,13 @@ public static partial class Scenes
 
     /// <summary>
     /// The doors and the popups, kept across scenes; a scene loaded again gets duplicates that
-    /// destroy themselves.
+    /// destroy themselves. A warning (the server's errors, with their retry) is not closable.
     /// </summary>
     private static void PersistentUI()
     {
         Make<Doors>("Doors", null, "m_closeTime", 0.3f);
         GenericPopup ok = Prefab<GenericPopup>("OkPopup");
-        GenericPopup warning = Prefab<GenericPopup>("WarningPopup");
+        GenericPopup warning = Prefab<GenericPopup>("WarningPopup", "m_closable", false);
         YesNoPopup yesNo = Prefab<YesNoPopup>("YesNoPopup");
         YesNoPopup rate = Prefab<YesNoPopup>("RatePopup");
         ShopPopup shop = Prefab<ShopPopup>("ShopPopup");

@@ -53,7 +53,7 @@ namespace UI.Popup
             m_counted = Mathf.Min(m_gain, m_counted + step);
             long experience = m_experience + (long)m_counted;
             long required = Settings.Instance.GetXPRequirementForLevel(m_level + 1);
-            if (experience >= required)
+            while (experience >= required)
             {
                 m_experience -= required;
                 m_level++;
@@ -65,6 +65,7 @@ namespace UI.Popup
                 levelUp.gameObject.SetActive(false);
                 popupQueue.Enqueue(levelUp);
                 experience -= required;
+                required = Settings.Instance.GetXPRequirementForLevel(m_level + 1);
             }
             m_circle.fillAmount = (float)experience / required;
             if (m_counted >= m_gain)

@@ -24,6 +24,7 @@ namespace UI.Popup
 
         private readonly List<Popup> m_open = new List<Popup>();
         private Queue<Popup> m_queue;
+        private Popup m_queued;
 
         public void ShowOkPopup(string title, string message, string button, Action callback)
         {
@@ -67,12 +68,13 @@ namespace UI.Popup
         }
 
         /// <summary>
-        /// Shows the queued popups one after another, the next when the last one closes.
+        /// Shows the queued popups one after another, the next when the one shown closes.
         /// </summary>
         public void ShowPopupQueue(Queue<Popup> queue)
         {
             m_queue = queue;
-            ShowCustomPopup(m_queue.Dequeue());
+            m_queued = m_queue.Dequeue();
+            ShowCustomPopup(m_queued);
         }
 
         public void ShowShop()
@@ -95,8 +97,12 @@ namespace UI.Popup
             return m_loadPopup.activeSelf;
         }
 
+        /// <summary>
+        /// Also drops the popups still queued.
+        /// </summary>
         public void CloseAllClosable()
         {
+            m_queue = null;
             foreach (Popup popup in m_open.ToArray())
             {
                 if (popup != null && popup.closable)
@@ -109,9 +115,9 @@ namespace UI.Popup
         public void PopupClosed(Popup popup)
         {
             m_open.Remove(popup);
-            if (m_queue != null && m_queue.Count > 0)
+            if (popup == m_queued && m_queue != null && m_queue.Count > 0)
             {
-                ShowCustomPopup(m_queue.Dequeue());
+                ShowPopupQueue(m_queue);
             }
         }
     }

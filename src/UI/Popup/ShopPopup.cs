@@ -46,9 +46,17 @@ namespace UI.Popup
             BehaviourSingleton<Biller>.Instance.BuyItem(m_products[index - 1]);
         }
 
+        /// <summary>
+        /// A verified purchase brings the server's currency values.
+        /// </summary>
         private void OnPurchase(ServerManager.BundlePurchaseEvent e)
         {
             m_statusText.text = e.success ? "Purchase complete" : "Purchase failed";
+            if (e.success)
+            {
+                PlayerData.softCurrency = e.newSoftValue;
+                PlayerData.hardCurrency = e.newHardValue;
+            }
         }
     }
 }
