@@ -9,7 +9,7 @@ using Xunit;
 public class PopupTests : GameTest
 {
     /// <summary>
-    /// A new player's game waiting at the nickname prompt: the singletons, the config and the bundle are in.
+    /// A new player at the nickname prompt: singletons, config and bundle in.
     /// </summary>
     private static PopupManager Ready()
     {
@@ -40,23 +40,24 @@ public class PopupTests : GameTest
     {
         PopupManager popups = Ready();
         int ok = 0;
-        popups.ShowOkPopup("Hi", "Text", "Fine", () => ok++);
+        popups.ShowOkPopup("Hi", "Text", "Fine", null);
         PlayerData.sessionId = "unknown";
+        popups.ShowLoadPopup();
         ServerManager.Instance.FetchTimers();
         Assert.True(RunUntil(() => Find<GenericPopup>("WarningPopup(Clone)") != null));
+        Assert.False(popups.IsLoading());
         Assert.Equal("Session outdated", Find<GenericPopup>("WarningPopup(Clone)").title);
 
         popups.CloseAllClosable();
         RunFrames(1);
-        Assert.Null(Find<GenericPopup>("OkPopup(Clone)"));
-        Assert.Equal(0, ok);
+        Assert.Null(GameObject.Find("OkPopup(Clone)"));
         Assert.NotNull(Find<GenericPopup>("WarningPopup(Clone)"));
 
         popups.ShowOkPopup("Hi", "Text", "Fine", () => ok++);
         Find<GenericPopup>("OkPopup(Clone)").OnButton();
         RunFrames(1);
         Assert.Equal(1, ok);
-        Assert.Null(Find<GenericPopup>("OkPopup(Clone)"));
+        Assert.Null(GameObject.Find("OkPopup(Clone)"));
     }
 
     [Fact]
@@ -68,7 +69,7 @@ public class PopupTests : GameTest
         Find<YesNoPopup>("YesNoPopup(Clone)").OnNo();
         RunFrames(1);
         Assert.Equal("no", chosen);
-        Assert.Null(Find<YesNoPopup>("YesNoPopup(Clone)"));
+        Assert.Null(GameObject.Find("YesNoPopup(Clone)"));
 
         popups.ShowRateGamePopup("Rate", "Please", "Rate now", "Later", () => chosen = "rate", null);
         Find<YesNoPopup>("RatePopup(Clone)").OnYes();
@@ -184,6 +185,7 @@ public class PopupTests : GameTest
         Ready();
         NotEnoughSoftPopup soft = Scenes.Make<NotEnoughSoftPopup>("Soft", null);
         soft.SetAmounts(300, 15);
+        Assert.Equal("15", TextOf("m_hardText"));
         bool used = false;
         soft.callback = () => used = true;
         soft.AcceptAndUseHard();

@@ -31,8 +31,12 @@ namespace UI.Popup
             ShowGeneric(m_okPopupPrefab, title, message, button, callback);
         }
 
+        /// <summary>
+        /// A warning tells that a request is over, so it hides the load popup.
+        /// </summary>
         public void ShowWarningPopup(string title, string message, string button, Action callback)
         {
+            HideLoadPopup();
             ShowGeneric(m_warningPopupPrefab, title, message, button, callback);
         }
 
