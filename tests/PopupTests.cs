@@ -147,6 +147,7 @@ public class PopupTests : GameTest
     {
         Ready();
         LeagueUp league = Scenes.Make<LeagueUp>("LeagueUp", null);
+        Assert.NotNull(GameObject.Find("m_shareButton"));
         league.EnterLeague("Silver", null, new PlayerData.LeagueData { name = "Silver" });
         Assert.Equal("Silver", TextOf("m_leagueText"));
         Assert.Null(GameObject.Find("m_shareButton"));
@@ -208,6 +209,7 @@ public class PopupTests : GameTest
         ModuleInfoPopup info = Scenes.Make<ModuleInfoPopup>("ModuleInfo", null, fields.ToArray());
         Assert.Null(GameObject.Find("m_techUnlockContainer"));
         ShipBuilding.Modules.Module cannon = Data.ModuleDatabase.Instance.GetModulePrefab("Cannon");
+        Assert.NotNull(GameObject.Find("m_hand"));
         info.SetInfo(cannon);
         Assert.Null(GameObject.Find("m_hand"));
         Assert.Equal("Weak", TextOf("m_weaponArmor"));
