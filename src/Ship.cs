@@ -86,11 +86,6 @@ public class Ship : MonoBehaviour
         get { return m_modules; }
     }
 
-    public Blueprint blueprint
-    {
-        get { return m_blueprint; }
-    }
-
     public string blueprintId
     {
         get { return m_blueprint.name; }

@@ -11,7 +11,6 @@ namespace ShipBuilding.Modules
     public class Module : MonoBehaviour
     {
         public ModuleCategories category;
-        public ModuleTypes type;
         public string moduleName;
         public string description;
 
