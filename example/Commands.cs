@@ -141,6 +141,8 @@ public static class Commands
             string parts = string.Empty;
             Text text = go.GetComponent<Text>();
             if (text != null && text.text.Length > 0) parts += " text=\"" + text.text.Replace("\n", "\\n") + "\"";
+            TextMesh mesh = go.GetComponent<TextMesh>();
+            if (mesh != null && mesh.text.Length > 0) parts += " textmesh=\"" + mesh.text + "\"";
             Image image = go.GetComponent<Image>();
             if (image != null && image.enabled) parts += " image=" + (image.sprite != null ? image.sprite.name : "none") + (image.fillAmount < 1f ? " fill=" + image.fillAmount.ToString("0.00") : string.Empty);
             Button button = go.GetComponent<Button>();

@@ -8,7 +8,7 @@
 //   drag X1 Y1 X2 Y2             holds the left button from one point to the other
 //   scroll AMOUNT                turns the mouse wheel for one frame
 //   wait SECONDS                 lets the game run
-//   show                         prints the active objects with their texts, images, buttons, animators and GUI boxes
+//   show                         prints the active objects with their texts (TextMesh too), images, buttons, animators and GUI boxes
 //   quit                         ends (so does the end of input)
 // An argument names another first scene (BlueprintEditor).
 using System;

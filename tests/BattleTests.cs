@@ -118,12 +118,25 @@ public class BattleTests : GameTest
     public void PauseStopsEveryShipAndContinueGoesOn()
     {
         StartBattle();
-        BattleManager.Instance.PauseBattle();
+        GameObject.Find("PauseButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         string before = string.Join(";", Ships().Select(s => s.transform.position + " " + s.GetHP()));
         RunFrames(120);
         Assert.Equal(before, string.Join(";", Ships().Select(s => s.transform.position + " " + s.GetHP())));
 
-        BattleManager.Instance.ContinueBattle();
+        GameObject.Find("ContinueButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
         Assert.True(RunUntil(ResultShown, 60f));
+    }
+
+    [Fact]
+    public void ShowListsTheDamageNumbers()
+    {
+        StartBattle();
+        Assert.True(RunUntil(() => Host.AllObjects.Any(g => g.activeInHierarchy && g.GetComponent<TextMesh>() != null && g.GetComponent<TextMesh>().text != ""), 60f));
+        var shown = new System.IO.StringWriter();
+        System.IO.TextWriter console = System.Console.Out;
+        System.Console.SetOut(shown);
+        Commands.Show();
+        System.Console.SetOut(console);
+        Assert.Contains("textmesh=\"", shown.ToString());
     }
 }

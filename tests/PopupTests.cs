@@ -94,15 +94,15 @@ public class PopupTests : GameTest
     }
 
     [Fact]
-    public void CompletedPurchaseIsVerifiedAndCredited()
+    public void AStorePurchaseWhoseReceiptTheServerRefusesCreditsNothing()
     {
         Ready();
         int hard = PlayerData.hardCurrency;
         PopupManager.Instance.ShowShop();
-        Unibill.Unibiller.CompleteNextPurchaseForTest("receipt-" + System.Guid.NewGuid());
+        Unibill.Unibiller.CompleteNextPurchaseForTest("made-up-" + System.Guid.NewGuid());
         Find<ShopPopup>("ShopPopup(Clone)").Buy(2);
-        Assert.True(RunUntil(() => TextOf("m_statusText") == "Purchase complete"));
-        Assert.Equal(hard + 105, PlayerData.hardCurrency);
+        Assert.True(RunUntil(() => TextOf("m_statusText") == "Purchase failed"));
+        Assert.Equal(hard, PlayerData.hardCurrency);
     }
 
     [Fact]

@@ -182,6 +182,14 @@ public class ServerTests : GameTest
         Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
         BattleManager.Instance.enabled = false;
 
+        // a reroll with no rival in the pool is free, also for the server
+        int hard = PlayerData.hardCurrency;
+        Next<ServerManager.EnemyShipLoaded>(() => Server.FetchBattle(0, false, true));
+        session = PlayerData.sessionId;
+        Server.Login();
+        Assert.True(RunUntil(() => PlayerData.sessionId != session));
+        Assert.Equal(hard, PlayerData.hardCurrency);
+
         int soft = 1000;
         for (int i = 0; i < 3; i++)
         {
@@ -235,7 +243,7 @@ public class ServerTests : GameTest
     }
 
     [Fact]
-    public void AnUnreachedVerificationQueuesTheReceiptAndRetryCreditsIt()
+    public void AnUnreachedVerificationQueuesTheReceiptAndTheRefusedRetryKeepsIt()
     {
         Start(NewName());
         Host.Set(Server, "m_url", "http://localhost:1");
@@ -246,7 +254,8 @@ public class ServerTests : GameTest
 
         Host.Set(Server, "m_url", "http://localhost:8888");
         var bought = Next<ServerManager.BundlePurchaseEvent>(Popup("Server not reached").OnButton);
-        Assert.True(bought.success);
-        Assert.Equal(75, bought.newHardValue);
+        Assert.False(bought.success);
+        Assert.Equal(50, bought.newHardValue);
+        Assert.Contains("receipt-1", File.ReadAllText(Application.persistentDataPath + "/PurchaseQueue/PurchaseQueue.json"));
     }
 }

@@ -101,7 +101,7 @@ public class ServicesTests : GameTest, IDisposable
     }
 
     [Fact]
-    public void PurchasesFailUnpaidAndAReceiptThatFailedItsCheckIsRetriedAtPlayerMenu()
+    public void PurchasesFailUnpaidAndARefusedReceiptIsQueuedAndRetriedAtPlayerMenu()
     {
         LogIn();
         var events = new List<ServerManager.BundlePurchaseEvent>();
@@ -109,25 +109,16 @@ public class ServicesTests : GameTest, IDisposable
         Biller.Instance.BuyItem("com.melrenix.stardom.package1");
         Assert.False(events[0].success);
 
-        Unibiller.CompleteNextPurchaseForTest("receipt-" + Guid.NewGuid());
-        Biller.Instance.BuyItem("com.melrenix.stardom.package2");
-        Assert.True(RunUntil(() => events.Exists(e => e.success)));
-        Assert.Equal(50 + 105, events.Find(e => e.success).newHardValue);
-
-        // An empty receipt fails the server's check: it is queued, and still there after the retry.
+        // The server can't check a receipt with the store: it refuses it, and the receipt is queued.
         string queue = Application.persistentDataPath + "/PurchaseQueue/PurchaseQueue.json";
-        Unibiller.CompleteNextPurchaseForTest(string.Empty);
-        Biller.Instance.BuyItem("com.melrenix.stardom.package3");
+        Unibiller.CompleteNextPurchaseForTest("made-up-" + Guid.NewGuid());
+        Biller.Instance.BuyItem("com.melrenix.stardom.package2");
         Assert.True(RunUntil(() => File.Exists(queue)));
         Application.LoadLevel("PlayerMenu");
         Assert.True(RunUntil(() => events.Exists(e => !e.success && !e.playerCancel && e.bundle == null)));
-        Assert.Contains("package3", File.ReadAllText(queue));
+        Assert.Contains("package2", File.ReadAllText(queue));
+        Assert.Equal(50, PlayerData.hardCurrency);
         EventManager.Detach<ServerManager.BundlePurchaseEvent>(events.Add);
-
-        File.WriteAllText(queue, "[{\"itemId\":\"com.melrenix.stardom.package1\",\"platform\":\"google\",\"receipe\":\"late-" + Guid.NewGuid() + "\"}]");
-        Relaunch();
-        Assert.True(RunUntil(() => File.ReadAllText(queue) == "[]"));
-        Assert.Equal(50 + 105 + 25, PlayerData.hardCurrency);
     }
 
     [Fact]

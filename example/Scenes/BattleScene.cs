@@ -1,6 +1,6 @@
 // BattleScene: the versus intro, the camera, the damage numbers, the tips and the result popup
-// (its panel hidden until the result; OkButton goes back to the menu); BattleManager plays the
-// battle meters on the object named UI.
+// (its panel hidden until the result; OkButton goes back to the menu), the pause and continue buttons;
+// BattleManager plays the battle meters on the object named UI.
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -24,5 +24,7 @@ public static partial class Scenes
             "m_tipText", Make<Text>("TipText", panel.transform), "m_okButton", ok);
         panel.transform.SetParent(popup.transform);
         ok.onClick.AddListener(popup.OnOk);
+        Make<Button>("PauseButton", null).onClick.AddListener(BattleManager.Instance.PauseBattle);
+        Make<Button>("ContinueButton", null).onClick.AddListener(BattleManager.Instance.ContinueBattle);
     }
 }

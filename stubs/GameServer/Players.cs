@@ -95,7 +95,6 @@ class Player {
     public int DailyProgress;
     public Opponent Battle, LastOpponent;
     public int BattleSlot = -1, Rerolls, SellSlot = -1, SellHard;
-    public HashSet<string> Receipts = new HashSet<string>();
 
     public const int DailyGoal = 3;
 

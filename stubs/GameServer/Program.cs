@@ -11,6 +11,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -22,13 +23,24 @@ class Program {
         string config = Path.Combine(AppContext.BaseDirectory, "config.json");
         if (!File.Exists(config)) config = "config.json";
         var server = new Server(Config.Load(config));
-        var listener = new HttpListener();
-        listener.Prefixes.Add("http://localhost:" + port + "/");
-        try {
-            listener.Start();
-        } catch (HttpListenerException e) {
-            Console.Error.WriteLine("Game server stand-in: cannot listen on port " + port + ": " + e.Message);
-            return 1;
+        HttpListener listener = null;
+        for (int attempt = 1; listener == null; attempt++) {
+            var next = new HttpListener();
+            next.Prefixes.Add("http://localhost:" + port + "/");
+            try {
+                next.Start();
+                listener = next;
+            } catch (Exception e) {
+                // a connection arriving while the listener starts can break the start: start again
+                if (attempt == 50) {
+                    Console.Error.WriteLine("Game server stand-in: cannot listen on port " + port + ": " + e.Message);
+                    return 1;
+                }
+                Console.Error.WriteLine("Game server stand-in: start failed (" + e.GetType().Name + "), starting again");
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                Thread.Sleep(100);
+            }
         }
         Console.WriteLine("Game server stand-in listening on http://localhost:" + port + "/ (config hash " + server.C.Hash + ")");
         while (true) {
@@ -379,12 +391,9 @@ class Server {
         return Money(p);
     }
 
+    /// <summary>The store can't be reached here to check a receipt, so every receipt is refused.</summary>
     object PurchaseVerificator(Player p, Dictionary<string, string> f) {
-        string bundle = Get(f, "bundle"), receipt = Get(f, "purchaseID");
-        if (bundle == null || !C.iaps.ContainsKey(bundle) || string.IsNullOrEmpty(receipt))
-            return new { success = false, newSoftValue = p.Soft, newHardValue = p.Hard, bundle = bundle ?? "invalid" };
-        if (p.Receipts.Add(receipt)) p.Hard += C.iaps[bundle]; // a receipt is credited once
-        return new { success = true, newSoftValue = p.Soft, newHardValue = p.Hard, bundle };
+        return new { success = false, newSoftValue = p.Soft, newHardValue = p.Hard, bundle = Get(f, "bundle") ?? "invalid" };
     }
     #endregion
 
@@ -406,6 +415,13 @@ class Server {
         bool practice = Flag(f, "practice");
         if (!practice) Fail.Unless(!s.InRepair, Err.InRepair);
         var bp = C.Blueprint(s.Blueprint);
+        var pool = Pool(p);
+        if (pool.Count == 0) {
+            // the game fights one of its own ships (Resources/EnemyShips), free; the replay names its blueprint
+            p.BattleSlot = slot;
+            p.Battle = practice ? null : new Opponent { Rating = p.Rating };
+            return new { opponent = "empty" };
+        }
         if (Flag(f, "reroll")) {
             int price = bp.rrc * (p.Rerolls + 1);
             Fail.Unless(p.Hard >= price, Err.Currency);
@@ -414,13 +430,7 @@ class Server {
         } else {
             p.Rerolls = 0;
         }
-        var pool = Pool(p);
         p.BattleSlot = slot;
-        if (pool.Count == 0) {
-            // the game fights one of its own ships (Resources/EnemyShips); the replay names its blueprint
-            p.Battle = practice ? null : new Opponent { Rating = p.Rating };
-            return new { opponent = "empty" };
-        }
         // one of the five nearest in rating, not the one shown last when there is another
         var near = pool.OrderBy(o => Math.Abs(o.Rating - p.Rating)).Take(5).ToList();
         var fresh = near.Where(o => p.LastOpponent == null || o.Main != p.LastOpponent.Main || o.Name != p.LastOpponent.Name).ToList();
