@@ -15,7 +15,7 @@ public static partial class Scenes
         Make<ModulePicker>("ModulePicker", buildUI.transform);
         Make<PowerMeter>("PowerMeter", buildUI.transform, "m_tweenDuration", 0.5f, "m_text", Child<Text>(buildUI.transform, "PowerText"))
             .transform.position = new Vector3(3f, 4f, 0f);
-        ShipInfoPanel info = Make<ShipInfoPanel>("ShipInfoPanel", buildUI.transform);
+        ShipInfoPanel info = InfoPanel(buildUI.transform);
         ShipCategory category = Prefab<ShipCategory>("ShipCategory");
         Host.Set(category, "m_button", category.gameObject.AddComponent<Button>());
         ShipPurchaseCategorySelector categories = Make<ShipPurchaseCategorySelector>("ShipCategories", null, "m_categoryPrefab", category);
@@ -56,11 +56,12 @@ public static partial class Scenes
         };
         Button techTree = tab("TechTreeButton");
         Make<UI.PlayerMenu>("PlayerMenu", null, "m_shipyard", shipyard, "m_profile", profileNavigation.gameObject,
-            "m_techTree", new GameObject("TechTree"), "m_social", new GameObject("Social"), "m_leaderboards", new GameObject("Leaderboards"),
-            "m_options", new GameObject("Options"), "m_ffa", new GameObject("FFA"), "m_ffaBattle", new GameObject("FFABattle"),
+            "m_techTree", TechTreeTab(), "m_social", SocialTab(), "m_leaderboards", LeaderboardTab(),
+            "m_options", OptionsTab(), "m_ffa", FFATab(), "m_ffaBattle", FFABattleTab(),
             "m_menuBar", bar, "m_mainBarTransform", bar.transform, "m_retentionPopupPrefab", Prefab<RetentionPopup>("RetentionPopup"),
             "m_profileButton", tab("ProfileButton"), "m_shipyardButton", tab("ShipyardButton"), "m_socialButton", tab("SocialButton"),
             "m_leaderboardButton", tab("LeaderboardButton"), "m_teachTreeButton", techTree, "m_techTreeButton", techTree,
             "m_optionsButton", tab("OptionsButton"), "m_ffaButton", tab("FFAButton"));
+        WireMenuBar(UI.PlayerMenu.Instance);
     }
 }

@@ -21,7 +21,7 @@ public class ModulePicker : NonPersistentSingleton<ModulePicker>
         m_list.text = string.Empty;
         foreach (Module m in ModuleDatabase.Instance.values)
         {
-            if (m.requiredPlayerLevel <= PlayerData.playerLevel || PlayerData.techUnlocks.Contains(m.name))
+            if (PlayerData.techUnlocks.Contains(m.name))
             {
                 m_modules.Add(m);
                 m_list.text += m.moduleName + "\n";
