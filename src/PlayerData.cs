@@ -160,6 +160,19 @@ public class PlayerData
         get { return BehaviourSingleton<FirstTimeFlow>.Instance.fakeStatistics ? BehaviourSingleton<FirstTimeFlow>.Instance.fakeHard : m_hardCurrency; }
         set { m_hardCurrency = value; }
     }
+    /// <summary>
+    /// Takes a purchase's new balances (the server's) and reports what it used; for every
+    /// listener of a PurchaseEvent that spends, as ShopPopup takes a bundle's balances.
+    /// </summary>
+    public static void ApplyPurchase(ServerManager.PurchaseEvent e, string type, string item = null)
+    {
+        if (e.success)
+        {
+            softCurrency = e.newSoftValue;
+            hardCurrency = e.newHardValue;
+            BehaviourSingleton<AnalyticsManager>.Instance.TrackCurrencyUse(type, e.hardUsed, e.softUsed, item);
+        }
+    }
     public static int playerLevel
     {
         get { return BehaviourSingleton<FirstTimeFlow>.Instance.fakeStatistics ? BehaviourSingleton<FirstTimeFlow>.Instance.fakeLevel : m_playerLevel; }

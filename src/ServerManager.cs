@@ -503,12 +503,15 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
     }
 
     /// <summary>
-    /// ShipUploadCompleteEvent is always sent, even after an invalid session.
+    /// ShipUploadCompleteEvent is always sent, even after an invalid session. A taken upload
+    /// reloads the ships, so the shipyard and battles use the saved ship.
     /// </summary>
     void ShipUploaded(string s) {
         Debug.Log(s);
         if (s.Equals(INVALID_SESSION_CODE)) {
             InvalidSessionKey();
+        } else {
+            LoadShips();
         }
 
         var ev = new ShipUploadCompleteEvent();
@@ -1226,12 +1229,13 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
 
     /// <summary>
     /// Soft currency is reported unchanged. success is always true here, because server error codes
-    /// never reach this callback.
+    /// never reach this callback. The ships are reloaded, as after a purchase.
     /// </summary>
     void ShipSold(string result) {
         if (result.Equals(INVALID_SESSION_CODE)) {
             InvalidSessionKey();
         } else {
+            LoadShips();
             var sd = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(result);
 
             int currentSoft = PlayerData.softCurrency;

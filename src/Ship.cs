@@ -64,16 +64,43 @@ public class Ship : MonoBehaviour
             {
                 continue;
             }
-            Module module = Instantiate(prefab);
-            module.name = prefab.name;
-            module.ship = this;
-            module.cell = new IntVector2(placed.x, placed.y);
-            module.health = module.maxHealth;
-            module.transform.SetParent(transform);
-            module.transform.localPosition = new Vector3(placed.x, placed.y, 0);
-            m_modules.Add(module);
+            AddModule(prefab, placed.x, placed.y);
         }
         LoadGraphics(showGraphics, isEnemy);
+    }
+
+    /// <summary>
+    /// Instantiates the module prefab as a child on that cell.
+    /// </summary>
+    public void AddModule(Module prefab, int x, int y)
+    {
+        Module module = Instantiate(prefab);
+        module.name = prefab.name;
+        module.ship = this;
+        module.cell = new IntVector2(x, y);
+        module.health = module.maxHealth;
+        module.transform.SetParent(transform);
+        module.transform.localPosition = new Vector3(x, y, 0);
+        m_modules.Add(module);
+    }
+
+    public void RemoveModule(Module module)
+    {
+        m_modules.Remove(module);
+        Destroy(module.gameObject);
+    }
+
+    /// <summary>
+    /// The ship JSON of the modules placed now (GetOriginalData is the one loaded).
+    /// </summary>
+    public string GetData()
+    {
+        var data = new ShipData { blueprint = m_blueprint.name };
+        foreach (Module m in m_modules)
+        {
+            data.modules.Add(new PlacedModule { module = m.name, x = m.cell.x, y = m.cell.y });
+        }
+        return JsonConvert.SerializeObject(data);
     }
 
     public string GetOriginalData()

@@ -30,6 +30,8 @@ public class Shipyard : BehaviourSingleton<Shipyard>
             EventManager.Attach<ServerManager.TimersLoadedEvent>(OnTimersLoaded);
             EventManager.Attach<ServerManager.ShipPurchaseEvent>(OnShipPurchased);
             EventManager.Attach<ServerManager.ShipSellEvent>(OnShipSold);
+            EventManager.Attach<ServerManager.ShipyardSlotPurchaseEvent>(OnSlotPurchased);
+            EventManager.Attach<ServerManager.ShipRepairedEvent>(OnShipRepaired);
         }
     }
 
@@ -41,6 +43,8 @@ public class Shipyard : BehaviourSingleton<Shipyard>
             EventManager.Detach<ServerManager.TimersLoadedEvent>(OnTimersLoaded);
             EventManager.Detach<ServerManager.ShipPurchaseEvent>(OnShipPurchased);
             EventManager.Detach<ServerManager.ShipSellEvent>(OnShipSold);
+            EventManager.Detach<ServerManager.ShipyardSlotPurchaseEvent>(OnSlotPurchased);
+            EventManager.Detach<ServerManager.ShipRepairedEvent>(OnShipRepaired);
         }
     }
 
@@ -66,6 +70,7 @@ public class Shipyard : BehaviourSingleton<Shipyard>
 
     private void OnShipPurchased(ServerManager.ShipPurchaseEvent e)
     {
+        PlayerData.ApplyPurchase(e, "Ship");
         if (e.success)
         {
             EventManager.Send(new ShipBuiltEvent());
@@ -74,7 +79,29 @@ public class Shipyard : BehaviourSingleton<Shipyard>
 
     private void OnShipSold(ServerManager.ShipSellEvent e)
     {
+        PlayerData.ApplyPurchase(e, "SellShip");
         EventManager.Send(new ShipSoldEvent());
+    }
+
+    /// <summary>
+    /// The bought slot opens at once, empty.
+    /// </summary>
+    private void OnSlotPurchased(ServerManager.ShipyardSlotPurchaseEvent e)
+    {
+        PlayerData.ApplyPurchase(e, "Slot");
+        if (e.success)
+        {
+            m_slots.Add(null);
+        }
+    }
+
+    /// <summary>
+    /// The repaired ship's timer and durability come with the next timers.
+    /// </summary>
+    private void OnShipRepaired(ServerManager.ShipRepairedEvent e)
+    {
+        PlayerData.ApplyPurchase(e, "Repair");
+        ServerManager.Instance.FetchTimers();
     }
 
     public SlotData GetSlotData(int slot)
@@ -92,6 +119,21 @@ public class Shipyard : BehaviourSingleton<Shipyard>
     {
         m_timers = timers;
         m_durabilities = durabilities;
+    }
+
+    /// <summary>
+    /// Seconds left in repair as the last timers told; 0 when the ship is not in repair.
+    /// </summary>
+    public float GetRepairTime(int slot)
+    {
+        float time;
+        return m_timers.TryGetValue(slot, out time) ? time : 0f;
+    }
+
+    public int GetDurability(int slot)
+    {
+        int durability;
+        return m_durabilities.TryGetValue(slot, out durability) ? durability : 0;
     }
 
     public int slotsOpen

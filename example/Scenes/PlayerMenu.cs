@@ -1,5 +1,6 @@
 // PlayerMenu: the menu bar's tabs and panels, the shipyard (slots, ship categories, power meter,
-// info panel, buy UI) and the profile.
+// info panel, module list and grid, the Save, Sell, Battle, Practice and slot Buy buttons, buy UI with
+// its Buy button and the popups short of currency), the player's currency and the profile.
 using UI;
 using UI.Popup;
 using UnityEngine;
@@ -12,7 +13,7 @@ public static partial class Scenes
         Make<Camera>("MainCamera", null).transform.position = new Vector3(0f, 0f, -10f);
 
         var buildUI = new GameObject("BuildUI");
-        Make<ModulePicker>("ModulePicker", buildUI.transform);
+        Make<ModulePicker>("ModulePicker", buildUI.transform, "m_pickedText", Child<Text>(buildUI.transform, "PickedText"));
         Make<PowerMeter>("PowerMeter", buildUI.transform, "m_tweenDuration", 0.5f, "m_text", Child<Text>(buildUI.transform, "PowerText"))
             .transform.position = new Vector3(3f, 4f, 0f);
         ShipInfoPanel info = Make<ShipInfoPanel>("ShipInfoPanel", buildUI.transform);
@@ -20,13 +21,24 @@ public static partial class Scenes
         Host.Set(category, "m_button", category.gameObject.AddComponent<Button>());
         ShipPurchaseCategorySelector categories = Make<ShipPurchaseCategorySelector>("ShipCategories", null, "m_categoryPrefab", category);
         var buyUI = new GameObject("BuyUI");
+        Button buySlot = Make<Button>("BuySlotButton", buildUI.transform);
         ShipyardUI shipyard = Make<ShipyardUI>("ShipyardUI", null, "m_shipPrefab", Prefab<Ship>("SlotShip"), "m_buildUI", buildUI,
             "m_buyUI", buyUI, "m_buyText", Child<Text>(buyUI.transform, "BuyText"), "m_infoPanel", info, "m_categories", categories,
-            "m_powerParticlePrefab", Prefab<PowerParticle>("PowerParticle", "m_startVelocity", 2f, "m_acceleration", 20f, "m_velocityDampen", 0.95f));
+            "m_powerParticlePrefab", Prefab<PowerParticle>("PowerParticle", "m_startVelocity", 2f, "m_acceleration", 20f, "m_velocityDampen", 0.95f),
+            "m_gridText", Child<Text>(buildUI.transform, "GridText"), "m_slotText", Child<Text>(buildUI.transform, "SlotText"),
+            "m_messageText", Child<Text>(buildUI.transform, "ShipyardMessage"), "m_buySlotButton", buySlot.gameObject,
+            "m_notEnoughSoftPopupPrefab", Prefab<NotEnoughSoftPopup>("NotEnoughSoftPopup"), "m_notEnoughHardPopupPrefab", Prefab<NotEnoughHardPopup>("NotEnoughHardPopup"));
         buildUI.transform.SetParent(shipyard.transform);
         buyUI.transform.SetParent(shipyard.transform);
         categories.transform.SetParent(shipyard.transform);
         buyUI.SetActive(false);
+        buySlot.onClick.AddListener(shipyard.BuySlot);
+        Make<Button>("SaveButton", buildUI.transform).onClick.AddListener(shipyard.SaveShip);
+        Make<Button>("SellButton", buildUI.transform).onClick.AddListener(shipyard.SellShip);
+        Make<Button>("BattleButton", buildUI.transform).onClick.AddListener(shipyard.Battle);
+        Make<Button>("PracticeButton", buildUI.transform).onClick.AddListener(shipyard.Practice);
+        Make<Button>("BuyButton", buyUI.transform).onClick.AddListener(shipyard.BuyShip);
+        Make<CurrencyDisplay>("Currency", null, "m_softText", Make<Text>("SoftText", null), "m_hardText", Make<Text>("HardText", null));
 
         var sprites = new Sprite[2][];
         for (int g = 0; g < 2; g++)

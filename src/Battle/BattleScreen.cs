@@ -107,6 +107,12 @@ public class BattleResultPopup : NonPersistentSingleton<BattleResultPopup>
     private Text m_tipText;
     [SerializeField]
     private Button m_okButton;
+    [SerializeField]
+    private Button m_sellButton;
+    [SerializeField]
+    private Text m_sellText;
+    [SerializeField]
+    private Text m_emptiedText;
 
     public void SetStats(bool won, string enemy, string reason, int level, long exp, long expGain, int soft, int hard, int softGain, int hardGain, int rating, int newRating, int enemyRating, string tip)
     {
@@ -137,5 +143,26 @@ public class BattleResultPopup : NonPersistentSingleton<BattleResultPopup>
     public void OnOk()
     {
         BattleManager.Instance.ExitBattle();
+    }
+
+    /// <summary>
+    /// The sale the server allowed after the battle, and the emptied ship, as BattleManager keeps
+    /// them once the reward is in.
+    /// </summary>
+    private void Update()
+    {
+        BattleManager battle = BattleManager.Instance;
+        m_sellButton.gameObject.SetActive(battle.canSellLastShip);
+        m_sellText.text = battle.canSellLastShip ? "Sell your ship for " + battle.lastShipSellHardReward + " hard" : string.Empty;
+        m_emptiedText.text = battle.shipEmptied ? "Your ship was emptied: +" + battle.shipEmptyHard + " hard" : string.Empty;
+    }
+
+    /// <summary>
+    /// Takes the offered sale of the battle's ship.
+    /// </summary>
+    public void SellShip()
+    {
+        BattleManager.Instance.canSellLastShip = false;
+        ServerManager.Instance.SellShip(BattleManager.Instance.canSellSlot, null);
     }
 }

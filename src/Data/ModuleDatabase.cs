@@ -109,6 +109,19 @@ namespace Data
             get { return m_modulePrefabs.Count; }
         }
 
+        /// <summary>
+        /// The blueprint cell type a module of the category goes on: engines on engine cells,
+        /// weapons and armor on external cells, every other module inside.
+        /// </summary>
+        public static ModuleTypes GetCellType(ModuleCategories category)
+        {
+            if ((category & ModuleCategories.Engine) > 0)
+            {
+                return ModuleTypes.Engine;
+            }
+            return (category & (ModuleCategories.Weapon | ModuleCategories.Armor)) > 0 ? ModuleTypes.External : ModuleTypes.Internal;
+        }
+
         #endregion
 
         #region Category Management

@@ -12,8 +12,28 @@ public class ModulePicker : NonPersistentSingleton<ModulePicker>
 {
     [SerializeField]
     private Text m_list;
+    [SerializeField]
+    private Text m_pickedText;
 
     private readonly List<Module> m_modules = new List<Module>();
+    private Module m_picked;
+
+    /// <summary>
+    /// The module that ShipyardUI.PlaceModule places; null until one of the list is picked.
+    /// </summary>
+    public Module picked
+    {
+        get { return m_picked; }
+    }
+
+    /// <summary>
+    /// Picks a module of the list by its name.
+    /// </summary>
+    public void Pick(string moduleName)
+    {
+        m_picked = m_modules.Find(m => m.name == moduleName);
+        m_pickedText.text = m_picked != null ? "Picked " + m_picked.moduleName + " (" + m_picked.category + ")" : "No module " + moduleName + " in the list";
+    }
 
     public void Setup()
     {
