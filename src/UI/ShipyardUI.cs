@@ -237,7 +237,7 @@ public class ShipyardUI : NonPersistentSingleton<ShipyardUI>
         ModuleTypes cell = bp.grid[x + y * bp.width];
         if ((cell & ModuleDatabase.GetCellType(picked.category)) == 0)
         {
-            Invalid(picked.moduleName + " (" + picked.category + ") does not fit a " + cell + " cell");
+            Invalid(picked.moduleName + " (" + picked.category + ") does not fit an " + cell + " cell");
             return;
         }
         ship.AddModule(picked, x, y);
