@@ -118,23 +118,43 @@ public class ShipyardTests : GameTest
         Assert.Equal(3, Shipyard.Instance.slotsOpen);
     }
 
-    /// <summary>Five lost battles straight on the stand-in put the starting ship (durability 10) in repair.</summary>
-    [Fact]
-    public void BattleWithAShipInRepairOffersTheInstantRepair()
+    /// <summary>Battles settled straight on the stand-in as the player's session, against the opponent it hands out.</summary>
+    private static void SettleBattles(int count, bool won)
     {
-        EnterPlayerMenu();
         System.Func<string, object, string> post = (action, fields) =>
         {
             var form = JObject.FromObject(fields).ToObject<Dictionary<string, string>>();
             form["sessionID"] = PlayerData.sessionId;
             return new HttpClient().PostAsync("http://localhost:8888/" + action, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
         };
-        for (int i = 0; i < 5; i++)
+        for (int i = 0; i < count; i++)
         {
             string opponent = (string)JObject.Parse(post("FindLeagueOpponent", new { slot = "0" }))["opponent"];
             string enemy = opponent != "empty" ? opponent : JsonConvert.SerializeObject(new { main = "{\"blueprint\":\"Scout\"}" });
-            post("VerifyBattleResult", new { replay = JsonConvert.SerializeObject(new { result = false, enemyShip = enemy }) });
+            post("VerifyBattleResult", new { replay = JsonConvert.SerializeObject(new { result = won, enemyShip = enemy }) });
         }
+    }
+
+    /// <summary>Five wins (and the daily quest's experience) make level 2: 5% off a level 1 ship.</summary>
+    [Fact]
+    public void AboveTheShipsLevelThePriceShownAndChargedHasTheLevelDiscount()
+    {
+        EnterPlayerMenu();
+        SettleBattles(5, true);
+        ServerManager.Instance.Login();
+        Assert.True(RunUntil(() => PlayerData.playerLevel == 2 && ShipyardUI.Instance.GetShip(0) != null));
+        int soft = PlayerData.softCurrency, hard = PlayerData.hardCurrency;
+        Buy(1, "Fighter");
+        Assert.Equal("Scout - 285", TextOf("BuyText"));
+        Assert.True(RunUntil(() => ShipyardUI.Instance.GetShip(1) != null && Balances(soft - 285, hard)));
+    }
+
+    /// <summary>Five lost battles put the starting ship (durability 10) in repair.</summary>
+    [Fact]
+    public void BattleWithAShipInRepairOffersTheInstantRepair()
+    {
+        EnterPlayerMenu();
+        SettleBattles(5, false);
         ServerManager.Instance.FetchTimers();
         Assert.True(RunUntil(() => TextOf("SlotText") != null && TextOf("SlotText").StartsWith("Durability 0/10, in repair ")));
         Assert.EndsWith("s (instant repair 2 hard)", TextOf("SlotText"));
