@@ -93,9 +93,7 @@ namespace UI
             {
                 return;
             }
-            PlayerData.softCurrency = e.newSoftValue;
-            PlayerData.hardCurrency = e.newHardValue;
-            BehaviourSingleton<AnalyticsManager>.Instance.TrackCurrencyUse("FFAShip", e.hardUsed, e.softUsed, BlueprintOf(m_buying));
+            PlayerData.ApplyPurchase(e, "FFAShip", BlueprintOf(m_buying));
             PlayerData.FFAShips.Add(m_buying);
             m_buying = null;
         }

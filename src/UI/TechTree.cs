@@ -119,9 +119,7 @@ namespace UI
             {
                 return;
             }
-            PlayerData.softCurrency = e.newSoftValue;
-            PlayerData.hardCurrency = e.newHardValue;
-            BehaviourSingleton<AnalyticsManager>.Instance.TrackCurrencyUse("Tech", e.hardUsed, e.softUsed, m_unlocking.name);
+            PlayerData.ApplyPurchase(e, "Tech", m_unlocking.name);
             PlayerData.techUnlocks.Add(m_unlocking.name);
             m_statusText.text = Localizer.Instance.Convert(m_unlocking.moduleName) + " unlocked";
             m_unlocking = null;
