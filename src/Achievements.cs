@@ -298,11 +298,18 @@ public class Achievements : BehaviourSingleton<Achievements> {
     }
 
     /// <summary>
-    /// The local file is loaded first but then replaced entirely by the given data, which wins.
+    /// The local file and the given data are compared: for the same player the newer copy wins,
+    /// and a newer local copy (stats changed since the last upload) is uploaded. Otherwise the
+    /// given data wins.
     /// </summary>
     internal void DeserializeData(string data) {
-        LoadFile();
-        m_data = JsonConvert.DeserializeObject<AchievementData>(data);
+        bool local = LoadFile();
+        AchievementData given = JsonConvert.DeserializeObject<AchievementData>(data);
+        if (!local || m_data.nickname != given.nickname || m_data.time < given.time) {
+            m_data = given;
+        } else if (m_data.time > given.time) {
+            UploadFile();
+        }
         // The gender enum is restored from a stat; a missing key yields value 0.
         PlayerData.gender = (PlayerData.Genders)Get("gender");
         EventManager.Send(new AchievementsLoadedEvent());

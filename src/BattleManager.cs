@@ -514,6 +514,11 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		if (e.rating != PlayerData.rating)
 		{
 			EventManager.Send<RatingChangedEvent>(new RatingChangedEvent { rating = e.rating });
+			int league = PlayerData.GetLeagueIndexForRating(e.rating);
+			if (league > PlayerData.GetLeagueIndexForRating(PlayerData.rating))
+			{
+				EnterLeague(PlayerData.leagueData[league]);
+			}
 			PlayerData.rating = e.rating;
 		}
 		PlayerData.softCurrency += e.softGain;
@@ -561,6 +566,16 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		m_shipEmptyHard = e.hardFromEmptying;
 	}
 
+
+	/// <summary>
+	/// A rating that reaches a higher league shows the promotion and unlocks its achievement.
+	/// </summary>
+	private void EnterLeague(PlayerData.LeagueData league)
+	{
+		PopupManager.Instance.ShowLeagueUp(league);
+		Achievements.Instance.UnlockLeagueAchi(league.achievementName);
+		AnalyticsManager.Instance.TrackLeagueIncrease(league.name);
+	}
 
 	public void ExitPractice()
 	{

@@ -1,4 +1,5 @@
-// IntroScene: a new player's intro and nickname prompt (its button plays the click sound).
+// IntroScene: a new player's intro and nickname prompt (its button plays the click sound, as every
+// Button does: see Scenes.RegisterScene).
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,6 +10,5 @@ public static partial class Scenes
         Make<Text>("IntroText", null).text = "Welcome, commander. Choose your name: click NicknamePrompt Submit NAME";
         GameObject prompt = Make<NicknamePrompt>("NicknamePrompt", null).gameObject;
         prompt.AddComponent<Button>();
-        prompt.AddComponent<Audio.AudioEventTrigger>();
     }
 }

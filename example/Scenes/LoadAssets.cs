@@ -1,4 +1,5 @@
-// LoadAssets, the first scene: the asset bundle download, with the persistent UI that shows its error.
+// LoadAssets, the first scene: the asset bundle download, with the persistent UI that shows its error
+// and the popups the game opens by itself (daily quest, league up, blueprint unlock, hard currency gain).
 using UI;
 using UI.Popup;
 using UnityEngine;
@@ -27,8 +28,14 @@ public static partial class Scenes
         var loading = new GameObject("LoadPopup");
         loading.SetActive(false);
         loading.AddComponent<Text>().text = "Loading...";
+        ExperienceCounter counter = Prefab<ExperienceCounter>("ExperienceCounter", "m_levelUpPopupPrefab", ok);
+        DailyCompletePopup daily = Prefab<DailyCompletePopup>("DailyCompletePopup", "m_experienceCounter", counter);
+        counter.transform.SetParent(daily.transform);
         PopupManager manager = Make<PopupManager>("PopupManager", null, "m_okPopupPrefab", ok, "m_warningPopupPrefab", warning,
-            "m_yesNoPopupPrefab", yesNo, "m_ratePopupPrefab", rate, "m_shopPrefab", shop, "m_loadPopup", loading);
+            "m_yesNoPopupPrefab", yesNo, "m_ratePopupPrefab", rate, "m_shopPrefab", shop, "m_loadPopup", loading,
+            "m_dailyCompletePrefab", daily, "m_leagueUpPrefab", Prefab<LeagueUp>("LeagueUp"),
+            "m_blueprintUnlockPrefab", Prefab<BlueprintUnlockPopup>("BlueprintUnlockPopup"),
+            "m_hardCurrencyGainPrefab", Prefab<HardCurrencyGainPopup>("HardCurrencyGainPopup"));
         loading.transform.SetParent(manager.transform);
     }
 }

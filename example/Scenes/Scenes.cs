@@ -2,6 +2,7 @@
 // Awake, prefabs kept aside, and the databases' data read from src/Resources.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public static partial class Scenes
@@ -18,13 +19,32 @@ public static partial class Scenes
 
     public static void Register()
     {
-        Host.RegisterScene("LoadAssets", LoadAssets);
-        Host.RegisterScene("LoadShipyard", LoadShipyard);
-        Host.RegisterScene("IntroScene", IntroScene);
-        Host.RegisterScene("PlayerMenu", PlayerMenu);
-        Host.RegisterScene("RerollScene", RerollScene);
-        Host.RegisterScene("BattleScene", BattleScene);
-        Host.RegisterScene("BlueprintEditor", BlueprintEditor);
+        RegisterScene("LoadAssets", LoadAssets);
+        RegisterScene("LoadShipyard", LoadShipyard);
+        RegisterScene("IntroScene", IntroScene);
+        RegisterScene("PlayerMenu", PlayerMenu);
+        RegisterScene("RerollScene", RerollScene);
+        RegisterScene("BattleScene", BattleScene);
+        RegisterScene("BlueprintEditor", BlueprintEditor);
+    }
+
+    /// <summary>
+    /// Registers a scene whose builder is followed by one pass that gives every Button of the
+    /// scene and of its prefabs the click sound (AudioEventTrigger), unless it has one.
+    /// </summary>
+    private static void RegisterScene(string name, Action builder)
+    {
+        Host.RegisterScene(name, () =>
+        {
+            builder();
+            foreach (GameObject go in Host.AllObjects.Concat(Host.Prefabs))
+            {
+                if (go.GetComponent<UnityEngine.UI.Button>() != null && go.GetComponent<Audio.AudioEventTrigger>() == null)
+                {
+                    go.AddComponent<Audio.AudioEventTrigger>();
+                }
+            }
+        });
     }
 
     public static void OnQuit()

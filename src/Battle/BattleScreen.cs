@@ -119,18 +119,31 @@ public class BattleResultPopup : NonPersistentSingleton<BattleResultPopup>
     }
 
     /// <summary>
-    /// On a level-up the OK waits while the new level is shown.
+    /// On a level-up the OK waits while the new level is shown, and until each blueprint that
+    /// the new level unlocks has been shown and closed.
     /// </summary>
     public void DisableOkButton()
     {
         m_okButton.interactable = false;
         m_rewardText.text += "  Level up!";
-        StartCoroutine(EnableOkLater());
+        var unlocks = new List<UI.Popup.BlueprintUnlockPopup>();
+        foreach (Data.Blueprint blueprint in Data.BlueprintDatabase.Instance.values)
+        {
+            if (blueprint.requiredLevel == PlayerData.playerLevel)
+            {
+                unlocks.Add(UI.Popup.PopupManager.Instance.ShowBlueprintUnlock(blueprint));
+            }
+        }
+        StartCoroutine(EnableOkLater(unlocks));
     }
 
-    private IEnumerator EnableOkLater()
+    private IEnumerator EnableOkLater(List<UI.Popup.BlueprintUnlockPopup> unlocks)
     {
         yield return new WaitForSeconds(2f);
+        while (unlocks.Exists(popup => popup != null))
+        {
+            yield return null;
+        }
         m_okButton.interactable = true;
     }
 

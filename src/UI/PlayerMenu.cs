@@ -149,6 +149,29 @@ namespace UI
                 // Only the Android store link is wired as the accept action, on every platform.
                 PopupManager.Instance.ShowRateGamePopup(Localizer.Instance.Convert("%RATE_TITLE%"), Localizer.Instance.Convert("%RATE_MESSAGE%"), Localizer.Instance.Convert("%RATE_OK%"), Localizer.Instance.Convert("%RATE_NO%"), OpenAndroidLink, null);
             }
+
+            if (DailyQuest.dailyComplete)
+            {
+                ShowDailyComplete();
+            }
+        }
+
+        /// <summary>
+        /// The server has already added the daily quest's rewards; they are added here too, after
+        /// the popup has taken the experience and level to count up from.
+        /// </summary>
+        void ShowDailyComplete()
+        {
+            DailyQuest.dailyComplete = false;
+            PopupManager.Instance.ShowDailyComplete(DailyQuest.rewardHard, DailyQuest.rewardSoft, DailyQuest.rewardXP);
+            PlayerData.softCurrency += DailyQuest.rewardSoft;
+            PlayerData.hardCurrency += DailyQuest.rewardHard;
+            PlayerData.AddExperience(DailyQuest.rewardXP);
+            if (DailyQuest.rewardHard > 0)
+            {
+                PopupManager.Instance.ShowHardCurrencyGain(DailyQuest.rewardHard);
+                AnalyticsManager.Instance.TrackHardGain("dailyQuest", null, DailyQuest.rewardHard);
+            }
         }
 
         public void OpenAndroidLink() {

@@ -54,6 +54,9 @@ namespace UnityEngine
         // The live scene objects (not prefabs, not destroyed), active or not.
         public static List<GameObject> AllObjects => Engine.all.FindAll(g => !g.dead && !g.IsPrefab);
 
+        // The prefabs and their children (not destroyed).
+        public static List<GameObject> Prefabs => Engine.all.FindAll(g => !g.dead && g.IsPrefab);
+
         // The state an Animator last played, or null.
         public static string AnimatorState(Animator animator) => animator.state;
 

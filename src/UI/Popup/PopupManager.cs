@@ -21,6 +21,14 @@ namespace UI.Popup
         private ShopPopup m_shopPrefab;
         [SerializeField]
         private GameObject m_loadPopup;
+        [SerializeField]
+        private DailyCompletePopup m_dailyCompletePrefab;
+        [SerializeField]
+        private LeagueUp m_leagueUpPrefab;
+        [SerializeField]
+        private BlueprintUnlockPopup m_blueprintUnlockPrefab;
+        [SerializeField]
+        private HardCurrencyGainPopup m_hardCurrencyGainPrefab;
 
         private readonly List<Popup> m_open = new List<Popup>();
         private Queue<Popup> m_queue;
@@ -79,6 +87,39 @@ namespace UI.Popup
             m_queue = queue;
             m_queued = m_queue.Dequeue();
             ShowCustomPopup(m_queued);
+        }
+
+        /// <summary>
+        /// The counter starts from the player's experience and level, so show this before the
+        /// rewards are added.
+        /// </summary>
+        public void ShowDailyComplete(int hard, int soft, long exp)
+        {
+            DailyCompletePopup popup = Instantiate(m_dailyCompletePrefab);
+            ShowCustomPopup(popup);
+            popup.SetRewards(hard, soft, exp);
+        }
+
+        public void ShowLeagueUp(PlayerData.LeagueData league)
+        {
+            LeagueUp popup = Instantiate(m_leagueUpPrefab);
+            ShowCustomPopup(popup);
+            popup.EnterLeague(league.name, null, league);
+        }
+
+        public BlueprintUnlockPopup ShowBlueprintUnlock(Data.Blueprint blueprint)
+        {
+            BlueprintUnlockPopup popup = Instantiate(m_blueprintUnlockPrefab);
+            popup.blueprint = blueprint;
+            ShowCustomPopup(popup);
+            return popup;
+        }
+
+        public void ShowHardCurrencyGain(int amount)
+        {
+            HardCurrencyGainPopup popup = Instantiate(m_hardCurrencyGainPrefab);
+            popup.amount = amount;
+            ShowCustomPopup(popup);
         }
 
         public void ShowShop()

@@ -54,6 +54,10 @@ namespace UI.Popup
             m_statusText.text = e.success ? "Purchase complete" : "Purchase failed";
             if (e.success)
             {
+                int gain = e.newHardValue - PlayerData.hardCurrency;
+                PopupManager.Instance.ShowHardCurrencyGain(gain);
+                AnalyticsManager.Instance.TrackBundlePurchase(e.bundle);
+                AnalyticsManager.Instance.TrackHardGain(AnalyticsManager.HS_SHOP, e.bundle, gain);
                 PlayerData.softCurrency = e.newSoftValue;
                 PlayerData.hardCurrency = e.newHardValue;
             }
