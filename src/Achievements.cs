@@ -299,16 +299,15 @@ public class Achievements : BehaviourSingleton<Achievements> {
 
     /// <summary>
     /// The local file and the given data are compared: for the same player the newer copy wins,
-    /// and a newer local copy (stats changed since the last upload) is uploaded. Otherwise the
-    /// given data wins.
+    /// and a local copy as new or newer (stats changed since the last upload) is uploaded.
     /// </summary>
     internal void DeserializeData(string data) {
         bool local = LoadFile();
         AchievementData given = JsonConvert.DeserializeObject<AchievementData>(data);
-        if (!local || m_data.nickname != given.nickname || m_data.time < given.time) {
-            m_data = given;
-        } else if (m_data.time > given.time) {
+        if (local && m_data.nickname == given.nickname && m_data.time >= given.time) {
             UploadFile();
+        } else {
+            m_data = given;
         }
         // The gender enum is restored from a stat; a missing key yields value 0.
         PlayerData.gender = (PlayerData.Genders)Get("gender");
