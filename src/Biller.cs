@@ -161,12 +161,16 @@ public class Biller : BehaviourSingleton<Biller>
     {
         EventManager.Detach<ServerManager.BundlePurchaseEvent>(OnQueuePurchaseCompleted);
         PopupManager.Instance.HideLoadPopup();
+        int gain = e.newHardValue - PlayerData.hardCurrency;
         // Currency is taken from the server's reply even when validation fails.
         PlayerData.softCurrency = e.newSoftValue;
         PlayerData.hardCurrency = e.newHardValue;
         // On failure the receipt stays at the head and is tried again on the next PlayerMenu load.
         if (e.success)
         {
+            PopupManager.Instance.ShowHardCurrencyGain(gain);
+            AnalyticsManager.Instance.TrackBundlePurchase(m_queuedPurchases[0].itemId);
+            AnalyticsManager.Instance.TrackHardGain(AnalyticsManager.HS_SHOP, m_queuedPurchases[0].itemId, gain);
             QueuedValidationSucceeded();
             ValidateOldReceipt();
         }
