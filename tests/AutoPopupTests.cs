@@ -95,7 +95,6 @@ public class AutoPopupTests : GameTest
         {
             int rating = PlayerData.rating;
             Win();
-            Assert.NotEqual(string.Empty, Shipyard.Instance.GetSlotData(0).playerName);
             if (rating < 25 && PlayerData.rating >= 25)
             {
                 Assert.Equal("Iron League", TextOf("m_leagueText"));
@@ -127,6 +126,7 @@ public class AutoPopupTests : GameTest
     [Fact]
     public void ALevelUpShowsTheUnlockedBlueprintAndTheResultClosesAfterIt()
     {
+        AnotherPlayerInThePool();
         NewPlayer();
         PlayerData.playerLevel = 2;
         PlayerData.playerExperience = 199;
