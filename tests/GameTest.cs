@@ -27,6 +27,7 @@ public abstract class GameTest : IDisposable
         PlayerData.sessionId = null;
         PlayerData.nickname = "default";
         PlayerData.rating = 0;
+        DailyQuest.dailyComplete = false;
     }
 
     public void Dispose()
