@@ -18,37 +18,6 @@ public class AutoPopupTests : GameTest
     private const string STRONG = "{\"blueprint\":\"Titan\",\"modules\":[{\"module\":\"Cannon\",\"x\":0,\"y\":0},{\"module\":\"Cannon\",\"x\":1,\"y\":0},"
         + "{\"module\":\"Cannon\",\"x\":2,\"y\":0},{\"module\":\"Cannon\",\"x\":3,\"y\":0},{\"module\":\"Cannon\",\"x\":4,\"y\":0},{\"module\":\"Cannon\",\"x\":5,\"y\":0}]}";
 
-    private static string Post(string action, Dictionary<string, string> fields)
-    {
-        using (var http = new HttpClient())
-        {
-            return http.PostAsync("http://localhost:8888/" + action, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
-        }
-    }
-
-    /// <summary>Another named player on the server, whose starting ship is in the league pool.</summary>
-    private static void AnotherPlayerInThePool()
-    {
-        StartServer();
-        string player = Post("AuthenticationServer", new Dictionary<string, string> { { "deviceID", Guid.NewGuid().ToString() }, { "loginType", "guest" } });
-        Post("VerifyNickname", new Dictionary<string, string> { { "sessionID", (string)JObject.Parse(player)["sessionID"] }, { "nickname", "Pool" + Guid.NewGuid().ToString("N").Substring(0, 8) } });
-    }
-
-    private static void Launch(string scene)
-    {
-        StartServer();
-        Host.LoadFirst("LoadAssets");
-        Assert.True(RunUntil(() => Application.loadedLevelName == scene));
-    }
-
-    private static void NewPlayer()
-    {
-        Launch("IntroScene");
-        NicknamePrompt.Instance.Submit("Auto" + Guid.NewGuid().ToString("N").Substring(0, 8));
-        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
-        RunFrames(2);
-    }
-
     /// <summary>
     /// Asks the server for an opponent as RerollManager does and fights it with the strong ship
     /// until the result shows.
@@ -90,7 +59,8 @@ public class AutoPopupTests : GameTest
     public void ThreeWinsEnterTheIronLeagueAndTheMenuShowsTheDailyRewardsAsTheServerCountsThem()
     {
         AnotherPlayerInThePool();
-        NewPlayer();
+        EnterPlayerMenu("Auto");
+        RunFrames(2);
         for (int i = 0; i < 3; i++)
         {
             int rating = PlayerData.rating;
@@ -127,7 +97,8 @@ public class AutoPopupTests : GameTest
     public void ALevelUpShowsTheUnlockedBlueprintAndTheResultClosesAfterIt()
     {
         AnotherPlayerInThePool();
-        NewPlayer();
+        EnterPlayerMenu("Auto");
+        RunFrames(2);
         PlayerData.playerLevel = 2;
         PlayerData.playerExperience = 199;
         Win();
@@ -144,7 +115,8 @@ public class AutoPopupTests : GameTest
     [Fact]
     public void AVerifiedBundlePurchaseShowsTheCrystalsGained()
     {
-        NewPlayer();
+        EnterPlayerMenu("Auto");
+        RunFrames(2);
         int hard = PlayerData.hardCurrency;
         UI.Popup.PopupManager.Instance.ShowShop();
         EventManager.Send(new ServerManager.BundlePurchaseEvent { success = true, newHardValue = hard + 105, newSoftValue = PlayerData.softCurrency, bundle = "com.melrenix.stardom.package2" });
@@ -155,7 +127,8 @@ public class AutoPopupTests : GameTest
     [Fact]
     public void ALossSinceTheLastUploadComesBackAfterARestartAndIsUploaded()
     {
-        NewPlayer();
+        EnterPlayerMenu("Auto");
+        RunFrames(2);
         EventManager.Send(new BattleManager.BattleLostEvent());
         for (int restart = 0; restart < 2; restart++)
         {
@@ -178,7 +151,8 @@ public class AutoPopupTests : GameTest
         Console.SetOut(TextWriter.Synchronized(log));
         try
         {
-            NewPlayer();
+            EnterPlayerMenu("Auto");
+            RunFrames(2);
             Assert.All(Host.AllObjects.FindAll(g => g.GetComponent<Button>() != null), g => Assert.NotNull(g.GetComponent<Audio.AudioEventTrigger>()));
             Commands.Click("ProfileButton", "GoToProfile", new string[0]);
             Assert.Contains("Audio: m_button" + Environment.NewLine, log.ToString());

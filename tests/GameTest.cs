@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -28,6 +30,7 @@ public abstract class GameTest : IDisposable
         PlayerData.nickname = "default";
         PlayerData.rating = 0;
         DailyQuest.dailyComplete = false;
+        PlayerData.FFATimer = 0f;
     }
 
     public void Dispose()
@@ -48,6 +51,61 @@ public abstract class GameTest : IDisposable
         MethodInfo main = Assembly.Load("GameServer").EntryPoint;
         new Thread(() => main.Invoke(null, new object[] { new string[] { "8888" } })) { IsBackground = true }.Start();
         Thread.Sleep(500);
+    }
+
+    /// <summary>
+    /// Starts the game from LoadAssets against the server stand-in; runs until the scene is loaded.
+    /// </summary>
+    protected static void Launch(string scene)
+    {
+        StartServer();
+        Host.LoadFirst("LoadAssets");
+        Assert.True(RunUntil(() => Application.loadedLevelName == scene));
+    }
+
+    /// <summary>
+    /// A new player, named from the prefix, reaches the shipyard with the starting ship built.
+    /// </summary>
+    protected static void EnterPlayerMenu(string prefix)
+    {
+        Launch("IntroScene");
+        NicknamePrompt.Instance.Submit(prefix + Guid.NewGuid().ToString("N").Substring(0, 8));
+        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu" && ShipyardUI.Instance.GetShip(0) != null));
+    }
+
+    /// <summary>
+    /// Runs the action, then frames until its event comes.
+    /// </summary>
+    protected static T Next<T>(Action action) where T : EventManager.IEvent
+    {
+        T got = default(T);
+        Action<T> handler = e => got = e;
+        EventManager.Attach(handler);
+        action();
+        Assert.True(RunUntil(() => got != null));
+        EventManager.Detach(handler);
+        return got;
+    }
+
+    /// <summary>
+    /// Posts the form straight to the server stand-in; its answer.
+    /// </summary>
+    protected static string Post(string action, Dictionary<string, string> fields)
+    {
+        using (var http = new HttpClient())
+        {
+            return http.PostAsync("http://localhost:8888/" + action, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
+        }
+    }
+
+    /// <summary>
+    /// Another named player on the server, whose starting ship is in the league pool.
+    /// </summary>
+    protected static void AnotherPlayerInThePool()
+    {
+        StartServer();
+        string player = Post("AuthenticationServer", new Dictionary<string, string> { { "deviceID", Guid.NewGuid().ToString() }, { "loginType", "guest" } });
+        Post("VerifyNickname", new Dictionary<string, string> { { "sessionID", (string)Newtonsoft.Json.Linq.JObject.Parse(player)["sessionID"] }, { "nickname", "Pool" + Guid.NewGuid().ToString("N").Substring(0, 8) } });
     }
 
     /// <summary>

@@ -12,31 +12,10 @@ public class MenuTabsTests : GameTest
 {
     private static ServerManager Server => ServerManager.Instance;
 
-    private static void EnterPlayerMenu()
-    {
-        PlayerData.FFATimer = 0f; // an earlier test's fleet battle
-        StartServer();
-        Host.LoadFirst("LoadAssets");
-        Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
-        NicknamePrompt.Instance.Submit("Tabs" + Guid.NewGuid().ToString("N").Substring(0, 8));
-        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu" && ShipyardUI.Instance.GetShip(0) != null));
-    }
-
     private static void Click(string name)
     {
         GameObject.Find(name).GetComponent<Button>().OnPointerClick(new PointerEventData());
         RunFrames(1);
-    }
-
-    private static T Next<T>(Action action) where T : EventManager.IEvent
-    {
-        T got = default(T);
-        Action<T> handler = e => got = e;
-        EventManager.Attach(handler);
-        action();
-        Assert.True(RunUntil(() => got != null));
-        EventManager.Detach(handler);
-        return got;
     }
 
     /// <summary>
@@ -59,7 +38,7 @@ public class MenuTabsTests : GameTest
     [Fact]
     public void EachBarButtonOpensItsTabAndTheInfoTextsHideWithTheContent()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Tabs");
         var tabs = new[] { "TechTreeButton", "TechTree", "SocialButton", "Social", "LeaderboardButton", "Leaderboards", "OptionsButton", "Options",
             "FFAButton", "FFA", "ProfileButton", "ProfileNavigation", "ShipyardButton", "ShipyardUI" };
         for (int i = 0; i < tabs.Length; i += 2)
@@ -79,7 +58,7 @@ public class MenuTabsTests : GameTest
     [Fact]
     public void TheTechTreeUnlocksATechFromItsInfoAndTellsWhyItRefusesOthers()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Tabs");
         Click("TechTreeButton");
         Assert.Equal("Energy", TextOf("Energy"));
         Assert.Equal("Cannon - unlocked", GameObject.Find("TechCannon").GetComponentInChildren<Text>().text);
@@ -114,7 +93,7 @@ public class MenuTabsTests : GameTest
     [Fact]
     public void TheLeaderboardListsTheRowsAndACancelledSocialLoginKeepsTheGuestSession()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Tabs");
         Click("LeaderboardButton");
         Assert.True(RunUntil(() => TextOf("m_rowsText") != "Loading..."));
         Assert.Equal(PlayerData.leaderboard.Count, TextOf("m_rowsText").Split('\n').Length - 1);
@@ -134,7 +113,7 @@ public class MenuTabsTests : GameTest
     [Fact]
     public void OptionsRollTheCreditsAndSwitchTheExpertModuleView()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Tabs");
         Click("OptionsButton");
         Click("ExpertViewButton");
         Assert.True(Settings.Instance.expertModuleView);
@@ -149,7 +128,7 @@ public class MenuTabsTests : GameTest
     [Fact]
     public void TheFleetTabWaitsForTheLevelThenBuysTwoShipsAndFightsOnce()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Tabs");
         Click("FFAButton");
         Assert.Equal("Fleet battles open at level 2", TextOf("m_text"));
         Assert.Null(GameObject.Find("FleetUI"));

@@ -7,18 +7,6 @@ using Xunit;
 
 public class PlayerMenuTests : GameTest
 {
-    /// <summary>
-    /// A new player logs in and reaches the shipyard with the starting ship built.
-    /// </summary>
-    private static void EnterPlayerMenu()
-    {
-        StartServer();
-        Host.LoadFirst("LoadAssets");
-        Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
-        NicknamePrompt.Instance.Submit("Menu" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
-        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu" && ShipyardUI.Instance.GetShip(0) != null));
-    }
-
     private static string SpriteOf(string button)
     {
         return GameObject.Find(button).GetComponent<Image>().sprite.name;
@@ -27,7 +15,7 @@ public class PlayerMenuTests : GameTest
     [Fact]
     public void ShipyardShowsTheStartingShipItsPowerAndOpensTheDoors()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Menu");
         Assert.True(Doors.Instance.IsOpen());
         Assert.Equal("Scout", TextOf("m_shipNameText"));
         Assert.Equal("200% (5/10)", TextOf("PowerText"));
@@ -40,7 +28,7 @@ public class PlayerMenuTests : GameTest
     [Fact]
     public void EachTabShowsOnePanelAndEscapeGoesBackToTheShipyard()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Menu");
         PlayerMenu.Instance.GoToProfile();
         RunFrames(2);
         Assert.Null(GameObject.Find("ShipyardUI"));
@@ -62,7 +50,7 @@ public class PlayerMenuTests : GameTest
     [Fact]
     public void AnEmptySlotOffersTheOpenCategoriesAndOneLeadsToTheBuyUI()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Menu");
         ShipyardUI.Instance.ShowSlot(1);
         Assert.Equal("Empty slot", TextOf("m_shipNameText"));
         Assert.Equal("0%", TextOf("PowerText"));
@@ -79,7 +67,7 @@ public class PlayerMenuTests : GameTest
     [Fact]
     public void OnlyASlotWithAShipGoesToTheRerollScene()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Menu");
         ShipyardUI.Instance.ShowSlot(1);
         ShipyardUI.Instance.Battle();
         RunFrames(20);
@@ -95,7 +83,7 @@ public class PlayerMenuTests : GameTest
     [Fact]
     public void RetentionBattlesMakeOnePopupAndTheRatePopupComesOnceAtLevelNine()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Menu");
         ServerManager.Instance.retentionBattles.Add(new RetentionBattleData { result = true, rewardMoney = 60 });
         ServerManager.Instance.retentionBattles.Add(new RetentionBattleData { result = true, rewardMoney = 40 });
         ServerManager.Instance.retentionBattles.Add(new RetentionBattleData { result = false, rewardMoney = 5 });
@@ -115,7 +103,7 @@ public class PlayerMenuTests : GameTest
     [Fact]
     public void ResumingOnAnotherTabLogsInAgainBehindTheDoors()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Menu");
         PlayerMenu.Instance.GoToSocial();
         Host.SendApplicationPause(false);
         RunFrames(2);
@@ -126,7 +114,7 @@ public class PlayerMenuTests : GameTest
     [Fact]
     public void InfoPanelTapTogglesItsSizeOnlyAfterTheFirstBattleState()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Menu");
         ShipInfoPanel panel = Object.FindObjectOfType<ShipInfoPanel>();
         var rect = (RectTransform)panel.transform;
         panel.OnPointerDown(new PointerEventData());
@@ -145,7 +133,7 @@ public class PlayerMenuTests : GameTest
     [Fact]
     public void PowerUseAboveGenerationFlashesOnlyWhenTheUseChanges()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Menu");
         Image red = GameObject.Find("m_redBar").GetComponent<Image>();
         PowerMeter.Instance.UpdateMeter(10f, 15f, 10f / 15f);
         Assert.Equal("67% (15/10)", TextOf("PowerText"));

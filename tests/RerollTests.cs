@@ -12,31 +12,11 @@ public class RerollTests : GameTest
     /// </summary>
     private void GoToBattle(int flowState = 3, bool practice = false, bool localEnemies = false)
     {
-        StartServer();
-        Host.LoadFirst("LoadAssets");
-        Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
-        NicknamePrompt.Instance.Submit("Rival" + System.Environment.TickCount % 100000);
-        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
-        Assert.True(RunUntil(() => ShipyardUI.Instance.GetShip(0) != null));
+        EnterPlayerMenu("Rival");
         Achievements.Instance.Set("FlowState", flowState);
         Host.Set(ServerManager.Instance, "m_useLocalEnemies", localEnemies);
         EventManager.Attach<BattleManager.StartBattleEvent>(m_starts.Add);
         BattleManager.Instance.GoToBattle(0, practice);
-    }
-
-    /// <summary>
-    /// Another named player on the server, whose starting ship is in the league pool.
-    /// </summary>
-    private static void AnotherPlayerInThePool()
-    {
-        StartServer();
-        using (var http = new System.Net.Http.HttpClient())
-        {
-            var login = new Dictionary<string, string> { { "deviceID", System.Guid.NewGuid().ToString() }, { "loginType", "guest" } };
-            string player = http.PostAsync("http://localhost:8888/AuthenticationServer", new System.Net.Http.FormUrlEncodedContent(login)).Result.Content.ReadAsStringAsync().Result;
-            var name = new Dictionary<string, string> { { "sessionID", (string)Newtonsoft.Json.Linq.JObject.Parse(player)["sessionID"] }, { "nickname", "Pool" + System.Environment.TickCount % 100000 } };
-            http.PostAsync("http://localhost:8888/VerifyNickname", new System.Net.Http.FormUrlEncodedContent(name)).Wait();
-        }
     }
 
     private static bool RivalShown()

@@ -34,14 +34,9 @@ public class ServerTests : GameTest
     }
 
     /// <summary>Runs the action, then frames until its event comes; new balances go to PlayerData as the menus do.</summary>
-    private static T Next<T>(Action action) where T : EventManager.IEvent
+    private static new T Next<T>(Action action) where T : EventManager.IEvent
     {
-        T got = default(T);
-        Action<T> handler = e => got = e;
-        EventManager.Attach(handler);
-        action();
-        Assert.True(RunUntil(() => got != null));
-        EventManager.Detach(handler);
+        T got = GameTest.Next<T>(action);
         var purchase = got as ServerManager.PurchaseEvent;
         if (purchase != null)
         {

@@ -39,20 +39,6 @@ public class ServicesTests : GameTest, IDisposable
         return Regex.Matches(text, Regex.Escape(part)).Count;
     }
 
-    private static void Launch(string scene)
-    {
-        StartServer();
-        Host.LoadFirst("LoadAssets");
-        Assert.True(RunUntil(() => Application.loadedLevelName == scene));
-    }
-
-    private static void LogIn()
-    {
-        Launch("IntroScene");
-        NicknamePrompt.Instance.Submit("Svc" + Guid.NewGuid().ToString("N").Substring(0, 10));
-        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
-    }
-
     /// <summary>The same device starts the game again: a known player goes straight to PlayerMenu.</summary>
     private static void Relaunch()
     {
@@ -64,7 +50,7 @@ public class ServicesTests : GameTest, IDisposable
     [Fact]
     public void LaunchStartsOmniataWithTheDeviceIdSendsTheAliasOnceAndSchedulesComebacks()
     {
-        LogIn();
+        EnterPlayerMenu("Svc");
         Assert.Contains("Omniata appDidLaunch: apiKey=YOUR_OMNIATA_API_KEY, userId=" + ServerManager.Instance.GetDeviceID(), Log);
         Assert.Contains("Notification comeback7 in 7.00:00:00", Log);
         Assert.Same(AnalyticsManager.Instance.transform, OmniataSDK.Omniata.Instance.transform.parent);
@@ -77,7 +63,7 @@ public class ServicesTests : GameTest, IDisposable
     [Fact]
     public void BuildingAndSellingShipsUnlockOnceSaveUploadAndComeBackAtTheNextLogin()
     {
-        LogIn();
+        EnterPlayerMenu("Svc");
         Achievements.Instance.Set("gender", (int)PlayerData.Genders.Male);
         RunFrames(60, 1f);
         ServerManager.Instance.PurchaseShip("{\"blueprint\":\"Scout\",\"modules\":[{\"module\":\"Cannon\",\"x\":1,\"y\":0}]}", 1);
@@ -103,7 +89,7 @@ public class ServicesTests : GameTest, IDisposable
     [Fact]
     public void PurchasesFailUnpaidAndARefusedReceiptIsQueuedAndRetriedAtPlayerMenu()
     {
-        LogIn();
+        EnterPlayerMenu("Svc");
         var events = new List<ServerManager.BundlePurchaseEvent>();
         EventManager.Attach<ServerManager.BundlePurchaseEvent>(events.Add);
         Biller.Instance.BuyItem("com.melrenix.stardom.package1");

@@ -9,15 +9,6 @@ using Xunit;
 /// <summary>The shipyard's jobs through the PlayerMenu scene's buttons and objects, against the server stand-in.</summary>
 public class ShipyardTests : GameTest
 {
-    private static void EnterPlayerMenu()
-    {
-        StartServer();
-        Host.LoadFirst("LoadAssets");
-        Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
-        NicknamePrompt.Instance.Submit("Yard" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
-        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu" && ShipyardUI.Instance.GetShip(0) != null));
-    }
-
     private static void Click(string button)
     {
         Commands.Click(button, null, new string[0]);
@@ -47,7 +38,7 @@ public class ShipyardTests : GameTest
     [Fact]
     public void ModulesGoOnlyOnCellsTheirCategoryFitsAndSavingReloadsTheShip()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Yard");
         ModulePicker.Instance.Pick("Reactor");
         ShipyardUI.Instance.PlaceModule(2, 1);
         Assert.Equal("Reactor (Power) does not fit an External cell", TextOf("ShipyardMessage"));
@@ -71,7 +62,7 @@ public class ShipyardTests : GameTest
     [Fact]
     public void ABoughtShipCostsTheShownPriceShortOfSoftItCostsHardAndShortOfHardTheShopOpens()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Yard");
         Buy(1, "Fighter");
         Assert.Equal("Scout - 300", TextOf("BuyText"));
         Assert.True(RunUntil(() => ShipyardUI.Instance.GetShip(1) != null && Balances(700, 50)));
@@ -104,7 +95,7 @@ public class ShipyardTests : GameTest
     [Fact]
     public void ABoughtSlotOpensAtOnceAndTheNextNeedsItsPrice()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Yard");
         ShipyardUI.Instance.ShowSlot(2);
         Assert.Equal("Slot price 800 soft", TextOf("SlotText"));
         Click("BuySlotButton");
@@ -139,7 +130,7 @@ public class ShipyardTests : GameTest
     [Fact]
     public void AboveTheShipsLevelThePriceShownAndChargedHasTheLevelDiscount()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Yard");
         SettleBattles(5, true);
         ServerManager.Instance.Login();
         Assert.True(RunUntil(() => PlayerData.playerLevel == 2 && ShipyardUI.Instance.GetShip(0) != null));
@@ -153,7 +144,7 @@ public class ShipyardTests : GameTest
     [Fact]
     public void BattleWithAShipInRepairOffersTheInstantRepair()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Yard");
         SettleBattles(5, false);
         ServerManager.Instance.FetchTimers();
         Assert.True(RunUntil(() => TextOf("SlotText") != null && TextOf("SlotText").StartsWith("Durability 0/10, in repair ")));
@@ -168,7 +159,7 @@ public class ShipyardTests : GameTest
     [Fact]
     public void PracticeFromTheShipyardStartsAPracticeBattle()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Yard");
         Click("PracticeButton");
         Assert.True(RunUntil(() => Application.loadedLevelName == "RerollScene"));
         Assert.True(BattleManager.Instance.isPracticeMatch);
@@ -177,7 +168,7 @@ public class ShipyardTests : GameTest
     [Fact]
     public void TheBattleResultOffersTheSaleTheServerAllowed()
     {
-        EnterPlayerMenu();
+        EnterPlayerMenu("Yard");
         Click("BattleButton");
         Assert.True(RunUntil(() => Application.loadedLevelName == "RerollScene" && Object.FindObjectOfType<Ship>() != null));
         Click("Fight");
