@@ -23,7 +23,7 @@ public class ShipyardTests : GameTest
     private static void Buy(int slot, string category)
     {
         ShipyardUI.Instance.ShowSlot(slot);
-        GameObject.Find(category).GetComponent<UI.ShipCategory>().OnClick();
+        Click(category);
         Assert.True(RunUntil(() => GameObject.Find("BuyButton") != null && UI.Doors.Instance.IsOpen()));
         Click("BuyButton");
     }

@@ -18,7 +18,9 @@ public static partial class Scenes
             .transform.position = new Vector3(3f, 4f, 0f);
         ShipInfoPanel info = InfoPanel(buildUI.transform);
         ShipCategory category = Prefab<ShipCategory>("ShipCategory");
-        Host.Set(category, "m_button", category.gameObject.AddComponent<Button>());
+        Button categoryButton = category.gameObject.AddComponent<Button>();
+        Host.Set(category, "m_button", categoryButton);
+        categoryButton.onClick.AddListener(category.OnClick);
         ShipPurchaseCategorySelector categories = Make<ShipPurchaseCategorySelector>("ShipCategories", null, "m_categoryPrefab", category);
         var buyUI = new GameObject("BuyUI");
         Button buySlot = Make<Button>("BuySlotButton", buildUI.transform);

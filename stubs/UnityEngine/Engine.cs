@@ -146,6 +146,7 @@ namespace UnityEngine
             var root = CloneTree(src, map);
             root.name = src.name + "(Clone)";
             foreach (var v in new List<object>(map.Values)) if (v is Component c && !(c is Transform)) Remap(c, map);
+            foreach (var v in map.Values) if (v is UI.Button b) b.onClick = b.onClick.Remapped(t => map.TryGetValue(t, out var r) ? r : null);
             if (parent != null) root.tr.Attach(parent);
             else if (src.tr.parent != null)
             {
@@ -168,7 +169,6 @@ namespace UnityEngine
                 k.go = g;
                 k.dead = k.awoken = k.started = false;
                 if (k is Transform t) { t.Unlink(); g.tr = (RectTransform)t; }
-                if (k is UI.Button b) b.onClick = new UI.Button.ButtonClickedEvent();
                 g.comps.Add(k);
                 map[c] = k;
             }

@@ -27,6 +27,15 @@ namespace UnityEngine.UI
             public void RemoveListener(Action call) => m_calls -= call;
             public void RemoveAllListeners() => m_calls = null;
             public void Invoke() => m_calls?.Invoke();
+
+            // A clone's calls: those to an object of the cloned hierarchy go to its clone, as Unity's persistent calls do.
+            internal ButtonClickedEvent Remapped(Func<object, object> map)
+            {
+                var copy = new ButtonClickedEvent();
+                foreach (Action call in m_calls?.GetInvocationList() ?? new Delegate[0])
+                    copy.m_calls += call.Target != null && map(call.Target) != null ? (Action)Delegate.CreateDelegate(typeof(Action), map(call.Target), call.Method) : call;
+                return copy;
+            }
         }
 
         public bool interactable { get; set; } = true;
