@@ -122,7 +122,18 @@ public class Shipyard : BehaviourSingleton<Shipyard>
     }
 
     /// <summary>
-    /// Seconds left in repair as the last timers told; 0 when the ship is not in repair.
+    /// The repair timers count down between the server's timers.
+    /// </summary>
+    private void Update()
+    {
+        foreach (int slot in new List<int>(m_timers.Keys))
+        {
+            m_timers[slot] = Mathf.Max(0f, m_timers[slot] - Time.deltaTime);
+        }
+    }
+
+    /// <summary>
+    /// Seconds left in repair; 0 when the ship is not in repair.
     /// </summary>
     public float GetRepairTime(int slot)
     {
