@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The intro's nickname prompt: it marks the intro shown and sends the typed name to the server.
+/// The intro's nickname prompt: it sends the typed name to the server.
 /// </summary>
 public class NicknamePrompt : NonPersistentSingleton<NicknamePrompt>
 {
@@ -11,7 +11,6 @@ public class NicknamePrompt : NonPersistentSingleton<NicknamePrompt>
 
     private void Start()
     {
-        BehaviourSingleton<Achievements>.Instance.Set("IntroShown", 1);
         BehaviourSingleton<ServerManager>.Instance.ContinueLogin();
         UI.Doors.Instance.Open();
     }

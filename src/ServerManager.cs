@@ -250,6 +250,7 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
     void NicknameCallback(string result) {
         if (result.Equals("true")) {
             PlayerData.nickname = m_attemptingNick;
+            BehaviourSingleton<Achievements>.Instance.Set("IntroShown", 1);
             BehaviourSingleton<FirstTimeFlow>.Instance.SetState(FirstTimeFlow.FlowState.AfterFlow);
             LoadShips();
         } else {

@@ -18,4 +18,18 @@ public class StartTests : GameTest
         Assert.Equal(FirstTimeFlow.FlowState.AfterFlow, FirstTimeFlow.Instance.GetCurrentState());
         Assert.Empty(Host.Errors);
     }
+
+    [Fact]
+    public void APlayerWhoseNameWasRefusedIsAskedAgainAtTheNextStart()
+    {
+        Launch("IntroScene");
+        NicknamePrompt.Instance.Submit(string.Empty);
+        Assert.True(RunUntil(() => TextOf("m_errorText") == "Invalid nickname"));
+
+        Host.Reset();
+        Scenes.Register();
+        Launch("IntroScene");
+        NicknamePrompt.Instance.Submit("Again" + System.Environment.TickCount % 100000);
+        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
+    }
 }
