@@ -132,8 +132,7 @@ public class AutoPopupTests : GameTest
         EventManager.Send(new BattleManager.BattleLostEvent());
         for (int restart = 0; restart < 2; restart++)
         {
-            Host.Reset();
-            Scenes.Register();
+            Restart();
             Launch("PlayerMenu");
             UI.PlayerMenu.Instance.GoToProfile();
             GameObject.Find("ProfileNavigation").GetComponent<UI.ProfileNavigation>().GoToStats();

@@ -21,7 +21,7 @@ public class BattleTests : GameTest
         Host.LoadFirst("LoadShipyard");
         Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
         NicknamePrompt.Instance.Submit("Fighter" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
-        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
+        Settle(() => Application.loadedLevelName == "PlayerMenu");
         string enemy = null;
         EventManager.Attach<ServerManager.EnemyShipLoaded>(e => enemy = e.enemyJSON);
         Host.Set(BattleManager.Instance, "m_isPracticeMatch", practice);

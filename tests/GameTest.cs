@@ -20,12 +20,11 @@ public abstract class GameTest : IDisposable
 
     protected GameTest()
     {
-        Host.Reset();
         string folder = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", folder);
         Host.ResetPrefs();
-        Scenes.Register();
+        Restart();
         PlayerData.sessionId = null;
         PlayerData.nickname = "default";
         PlayerData.rating = 0;
@@ -36,6 +35,24 @@ public abstract class GameTest : IDisposable
     public void Dispose()
     {
         Host.Reset();
+    }
+
+    /// <summary>
+    /// As the program starting again: no objects, and no handlers left in the static events of the game's
+    /// EventManager and of the billing SDK (nor a purchase a test armed there); then the scenes.
+    /// </summary>
+    protected static void Restart()
+    {
+        Host.Reset();
+        foreach (Type type in new[] { typeof(EventManager), typeof(Unibill.Unibiller) })
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+            {
+                if (field.GetValue(null) is System.Collections.IDictionary handlers) handlers.Clear();
+                else if (!field.IsInitOnly) field.SetValue(null, null);
+            }
+        }
+        Scenes.Register();
     }
 
     /// <summary>
@@ -60,7 +77,26 @@ public abstract class GameTest : IDisposable
     {
         StartServer();
         Host.LoadFirst("LoadAssets");
-        Assert.True(RunUntil(() => Application.loadedLevelName == scene));
+        Settle(() => Application.loadedLevelName == scene);
+    }
+
+    /// <summary>
+    /// Runs frames until the condition holds, then one more (the scene's Start), then until every request sent so
+    /// far is answered.
+    /// </summary>
+    protected static void Settle(Func<bool> condition)
+    {
+        Assert.True(RunUntil(condition));
+        RunFrames(1);
+        Assert.True(RunUntil(Answered));
+    }
+
+    /// <summary>
+    /// True when no request to the server is on its way.
+    /// </summary>
+    protected static bool Answered()
+    {
+        return !Host.Coroutines.Exists(routine => routine is BestHTTP.HTTPRequest);
     }
 
     /// <summary>
@@ -70,7 +106,7 @@ public abstract class GameTest : IDisposable
     {
         Launch("IntroScene");
         NicknamePrompt.Instance.Submit(prefix + Guid.NewGuid().ToString("N").Substring(0, 8));
-        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu" && ShipyardUI.Instance.GetShip(0) != null));
+        Settle(() => Application.loadedLevelName == "PlayerMenu" && ShipyardUI.Instance.GetShip(0) != null);
     }
 
     /// <summary>

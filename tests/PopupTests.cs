@@ -13,9 +13,7 @@ public class PopupTests : GameTest
     /// </summary>
     private static PopupManager Ready()
     {
-        StartServer();
-        Host.LoadFirst("LoadAssets");
-        Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
+        Launch("IntroScene");
         return PopupManager.Instance;
     }
 

@@ -25,11 +25,11 @@ public class ServerTests : GameTest
     {
         StartServer();
         Host.LoadFirst("LoadShipyard");
-        Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
+        Settle(() => Application.loadedLevelName == "IntroScene");
         if (nickname != null)
         {
             Server.SetNickname(nickname);
-            Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
+            Settle(() => Application.loadedLevelName == "PlayerMenu");
         }
     }
 
@@ -68,9 +68,8 @@ public class ServerTests : GameTest
         Assert.Equal(new List<int> { 800, 2500, 6000, 15000 }, Settings.Instance.slotPrices);
         Assert.Equal(6000, Data.BlueprintDatabase.Instance.GetBlueprint("Titan").cost);
 
-        Host.Reset();
+        Restart();
         File.Delete(Application.persistentDataPath + "/stats.json");
-        Scenes.Register();
         Next<ServerManager.TimersLoadedEvent>(() => Host.LoadFirst("LoadShipyard"));
         Assert.Equal("LoadShipyard", Application.loadedLevelName);
         Assert.Contains("Scout", Shipyard.Instance.GetSlotData(0).main);

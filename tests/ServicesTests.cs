@@ -42,8 +42,7 @@ public class ServicesTests : GameTest, IDisposable
     /// <summary>The same device starts the game again: a known player goes straight to PlayerMenu.</summary>
     private static void Relaunch()
     {
-        Host.Reset();
-        Scenes.Register();
+        Restart();
         Launch("PlayerMenu");
     }
 

@@ -133,7 +133,7 @@ public class ShipyardTests : GameTest
         EnterPlayerMenu("Yard");
         SettleBattles(5, true);
         ServerManager.Instance.Login();
-        Assert.True(RunUntil(() => PlayerData.playerLevel == 2 && ShipyardUI.Instance.GetShip(0) != null));
+        Assert.True(RunUntil(() => PlayerData.playerLevel == 2 && Answered() && ShipyardUI.Instance.GetShip(0) != null));
         int soft = PlayerData.softCurrency, hard = PlayerData.hardCurrency;
         Buy(1, "Fighter");
         Assert.Equal("Scout - 285", TextOf("BuyText"));

@@ -26,8 +26,7 @@ public class StartTests : GameTest
         NicknamePrompt.Instance.Submit(string.Empty);
         Assert.True(RunUntil(() => TextOf("m_errorText") == "Invalid nickname"));
 
-        Host.Reset();
-        Scenes.Register();
+        Restart();
         Launch("IntroScene");
         NicknamePrompt.Instance.Submit("Again" + System.Environment.TickCount % 100000);
         Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));

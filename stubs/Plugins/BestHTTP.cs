@@ -1,6 +1,7 @@
 // Stand-in for the BestHTTP library: a small replacement over System.Net.Http. A request posts its fields as an
 // application/x-www-form-urlencoded form, honours ConnectTimeout and Timeout, and is an IEnumerator that a
-// coroutine can yield until the request ends (Finished, Error, TimedOut or ConnectionTimedOut).
+// coroutine can yield until the request ends (Finished, Error, TimedOut or ConnectionTimedOut). As BestHTTP hands a
+// finished request to Unity's main thread in its per-frame update, the end shows from the frame after Send on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -35,7 +36,8 @@ namespace BestHTTP
         private readonly HTTPMethods m_method;
         private readonly List<KeyValuePair<string, string>> m_fields = new List<KeyValuePair<string, string>>();
         private readonly Dictionary<string, string> m_headers = new Dictionary<string, string>();
-        private volatile HTTPRequestStates m_state = HTTPRequestStates.Initial;
+        private volatile HTTPRequestStates m_state = HTTPRequestStates.Initial, m_outcome = HTTPRequestStates.Initial;
+        private int m_sentFrame;
 
         public TimeSpan ConnectTimeout { get; set; } = TimeSpan.FromSeconds(20);
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(60);
@@ -59,6 +61,7 @@ namespace BestHTTP
         public HTTPRequest Send()
         {
             m_state = HTTPRequestStates.Processing;
+            m_sentFrame = UnityEngine.Time.frameCount;
             Task.Run(RunAsync);
             return this;
         }
@@ -102,20 +105,24 @@ namespace BestHTTP
                 using HttpResponseMessage res = await client.SendAsync(req, timeout.Token);
                 byte[] data = await res.Content.ReadAsByteArrayAsync(timeout.Token);
                 Response = new HTTPResponse((int)res.StatusCode, data);
-                m_state = HTTPRequestStates.Finished;
+                m_outcome = HTTPRequestStates.Finished;
             }
             catch (Exception e)
             {
                 Exception = e;
-                m_state = connectTimedOut ? HTTPRequestStates.ConnectionTimedOut
+                m_outcome = connectTimedOut ? HTTPRequestStates.ConnectionTimedOut
                         : timeout.IsCancellationRequested ? HTTPRequestStates.TimedOut
                         : HTTPRequestStates.Error;
             }
         }
 
-        // IEnumerator: keeps going while the request is queued or running.
+        // IEnumerator: keeps going while the request is queued or running; the outcome shows in a later frame than Send.
         public object Current => null;
-        public bool MoveNext() => m_state == HTTPRequestStates.Queued || m_state == HTTPRequestStates.Processing;
+        public bool MoveNext()
+        {
+            if (m_outcome != HTTPRequestStates.Initial && UnityEngine.Time.frameCount != m_sentFrame) m_state = m_outcome;
+            return m_state == HTTPRequestStates.Queued || m_state == HTTPRequestStates.Processing;
+        }
         public void Reset() { }
     }
 }

@@ -23,6 +23,9 @@ namespace UnityEngine
         // One frame: a pending load, Start, Update, coroutines, LateUpdate, OnGUI, destroys, then a load asked during the frame.
         public static void RunFrame(float deltaTime) => Engine.RunFrame(deltaTime);
 
+        // The routines of the coroutines still running.
+        public static List<System.Collections.IEnumerator> Coroutines => Engine.coroutines.FindAll(c => !c.done).ConvertAll(c => c.routine);
+
         // The GUI.Box texts of the last frame's OnGUI.
         public static List<string> GuiBoxes => Engine.guiLast;
 

@@ -13,6 +13,7 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float time => (float)Engine.time;
+        public static int frameCount => Engine.frame;
     }
 
     public static class Debug
