@@ -48,8 +48,14 @@ public abstract class GameTest : IDisposable
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
             {
-                if (field.GetValue(null) is System.Collections.IDictionary handlers) handlers.Clear();
-                else if (!field.IsInitOnly) field.SetValue(null, null);
+                if (field.GetValue(null) is System.Collections.IDictionary handlers)
+                {
+                    handlers.Clear();
+                }
+                else if (!field.IsInitOnly)
+                {
+                    field.SetValue(null, null);
+                }
             }
         }
         Scenes.Register();
