@@ -270,13 +270,13 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 	/// </summary>
 	private void PlaceSupports(Ship mothership, List<Ship> supports)
 	{
-		int side = 0;
+		int side = 1;
 		float distance = 5f;
 		for (int i = 1; i < supports.Count; ++i)
 		{
 			Ship support = supports[i];
-			// With distance 5 the offsets come out 0, +5, -10, +15, so the first support sits on
-			// the mothership itself.
+			// With distance 5 the offsets come out +5, -10, +15, so no support sits on the
+			// mothership itself.
 			float sign = side % 2 == 0 ? -1f : 1f;
 			support.transform.position = mothership.transform.position + new Vector3(side * distance * sign, 0f, 0f);
 			support.transform.rotation = mothership.transform.rotation;
@@ -347,14 +347,17 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 
 	public void Forfeit()
 	{
-		m_killingBlowName = "Forfeit";
-		m_killingModuleCategory = ModuleCategories.Engine;
-		GameOver(FRIEND_SIDE);
+		if (m_isGameOver == false)
+		{
+			m_killingBlowName = "Forfeit";
+			m_killingModuleCategory = ModuleCategories.Engine;
+			GameOver(FRIEND_SIDE);
+		}
 	}
 
 	/// <summary>
-	/// Can be reached from a lost main ship, lost guns or a forfeit; callers check m_isGameOver,
-	/// Forfeit does not.
+	/// Can be reached from a lost main ship, lost guns or a forfeit; every caller checks
+	/// m_isGameOver, so a match ends once.
 	/// </summary>
 	public void GameOver(int losingSide, string reason = null)
 	{
@@ -684,6 +687,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		m_battleSlot = slot;
 		m_originalPlayerData = ShipyardUI.Instance.GetShip(slot).GetOriginalData();
 		Ship shipd = ShipyardUI.Instance.GetSupport(slot);
+		m_originalSupportData = null;
 		if (shipd != null)
 		{
 			m_originalSupportData = Shipyard.Instance.GetSupportShipData(slot);

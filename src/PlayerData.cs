@@ -176,7 +176,17 @@ public class PlayerData
     public static int playerLevel
     {
         get { return BehaviourSingleton<FirstTimeFlow>.Instance.fakeStatistics ? BehaviourSingleton<FirstTimeFlow>.Instance.fakeLevel : m_playerLevel; }
-        set { m_playerLevel = value; }
+        set
+        {
+            // As with experience, a level reached during the fake flow goes to the fake value.
+            if (BehaviourSingleton<FirstTimeFlow>.Instance.fakeStatistics)
+            {
+                BehaviourSingleton<FirstTimeFlow>.Instance.fakeLevel = value;
+                return;
+            }
+
+            m_playerLevel = value;
+        }
     }
 
     public static string GetEnemyName()

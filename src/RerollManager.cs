@@ -264,10 +264,11 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
     }
 
     /// <summary>
-    /// On failure the listener is removed, so the screen stays in its loading state.
+    /// On failure the listener is removed and the player goes back to the shipyard.
     /// </summary>
     private void OnError(string result)
     {
         EventManager.Detach<ServerManager.EnemyShipLoaded>(OnEnemyShipLoaded);
+        UI.Doors.Instance.CloseAndChangeScene("PlayerMenu");
     }
 }

@@ -1291,12 +1291,12 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
 
             // A Finished state only means an HTTP response arrived. ParseErrors then decides
             // whether the body is data for the callback or a server error code. If it is an error
-            // code, only failCB runs.
+            // code, only failCB runs. An opponent search's EMPTY_POOL_CODE goes to its callback.
             if (request.State == BestHTTP.HTTPRequestStates.Finished) {
                 string response = request.Response.DataAsText;
                 Debug.Log(response);
                 requestCompleted = true;
-                if (ParseErrors(response)) {
+                if ((urlExtension == "FindLeagueOpponent" && response.Equals(EMPTY_POOL_CODE)) || ParseErrors(response)) {
                     callback(response);
                 } else if (failCB != null) {
                     failCB(response);
@@ -1374,9 +1374,8 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
                 case 15:
                     popups.ShowWarningPopup("Facebook login failed", "It's possible facebook servers are down or your session has expired. Please try to reconnect with facebook in a moment", "OK", null);
                     break;
-                // Unknown codes, including EMPTY_POOL_CODE "2", end up here and ask for a relogin.
-                // So OpponentFound's empty-pool branch only runs if a body equal to "2" gets past
-                // this method.
+                // Unknown codes end up here and ask for a relogin; an opponent search's
+                // EMPTY_POOL_CODE "2" never does, CreatePostRequest hands it to OpponentFound.
                 default:
                     popups.ShowWarningPopup("Synch error", "Must reload shipyard to proceed", "Reload", Login);
                     break;

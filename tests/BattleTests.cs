@@ -12,12 +12,13 @@ public class BattleTests : GameTest
         + "{\"module\":\"Cannon\",\"x\":2,\"y\":0},{\"module\":\"Cannon\",\"x\":3,\"y\":0},{\"module\":\"Cannon\",\"x\":4,\"y\":0},{\"module\":\"Cannon\",\"x\":5,\"y\":0}]}";
 
     /// <summary>
-    /// Logs a new player in, asks the server for an opponent as RerollManager does and starts the
-    /// battle with the given main ship (the slot's own ship when null); runs until the ships fight.
+    /// Logs a new player in, asks the server for an opponent (another new player's) as RerollManager
+    /// does and starts the battle with the given main ship (the slot's own ship when null); runs until
+    /// the ships fight.
     /// </summary>
     private static void StartBattle(string main = null, bool practice = false, string enemyMain = null)
     {
-        StartServer();
+        AnotherPlayerInThePool();
         Host.LoadFirst("LoadShipyard");
         Assert.True(RunUntil(() => Application.loadedLevelName == "IntroScene"));
         NicknamePrompt.Instance.Submit("Fighter" + System.Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -100,6 +101,21 @@ public class BattleTests : GameTest
         Assert.Equal("Forfeit", TextOf("ReasonText"));
         Assert.Equal(1, Achievements.Instance.Get("BattlesLost"));
         Assert.Equal(0, Achievements.Instance.Get("WinStreak"));
+    }
+
+    [Fact]
+    public void AForfeitConfirmedAfterTheEndChangesNothing()
+    {
+        StartBattle(STRONG);
+        Host.PressKey(KeyCode.Escape);
+        RunFrames(1);
+        Assert.True(RunUntil(() => (bool)Host.Get(BattleManager.Instance, "m_isGameOver"), 60f));
+        GameObject.Find("YesNoPopup(Clone)").GetComponent<UI.Popup.YesNoPopup>().OnYes();
+        Assert.True(RunUntil(ResultShown));
+
+        Assert.StartsWith("Victory", TextOf("ResultText"));
+        Assert.Equal(1, Achievements.Instance.Get("BattlesWon"));
+        Assert.Equal(0, Achievements.Instance.Get("BattlesLost"));
     }
 
     [Fact]

@@ -82,6 +82,17 @@ public class CoreTests : GameTest
         Assert.Equal(10, PlayerData.playerExperience);
         Assert.False(PlayerData.AddExperience(20));
         Assert.Equal(30, PlayerData.playerExperience);
+
+        // during the fake flow the level-up goes to the fake level, the real one stays
+        FirstTimeFlow.Instance.fakeStatistics = true;
+        FirstTimeFlow.Instance.fakeLevel = 2;
+        FirstTimeFlow.Instance.fakeExperience = 190;
+        Assert.True(PlayerData.AddExperience(20));
+        Assert.Equal(3, FirstTimeFlow.Instance.fakeLevel);
+        Assert.Equal(10, FirstTimeFlow.Instance.fakeExperience);
+        FirstTimeFlow.Instance.fakeStatistics = false;
+        Assert.Equal(2, PlayerData.playerLevel);
+        Assert.Equal(30, PlayerData.playerExperience);
     }
 
     [Fact]

@@ -23,6 +23,11 @@ public class PlayerMenuTests : GameTest
         Assert.NotNull(Object.FindObjectOfType<PowerParticle>());
         Assert.True(RunUntil(() => Object.FindObjectOfType<PowerParticle>() == null, 10f));
         Assert.Empty(Host.Errors);
+
+        // with no battle running, Escape in the shipyard asks no forfeit
+        Host.PressKey(KeyCode.Escape);
+        RunFrames(1);
+        Assert.Null(GameObject.Find("YesNoPopup(Clone)"));
     }
 
     [Fact]

@@ -117,6 +117,17 @@ public class RerollTests : GameTest
     }
 
     [Fact]
+    public void AFailedFetchGoesBackToTheShipyard()
+    {
+        EnterPlayerMenu("Rival");
+        Host.Set(ServerManager.Instance, "m_url", "http://localhost:1");
+        BattleManager.Instance.GoToBattle(0);
+        Assert.True(RunUntil(() => GameObject.Find("WarningPopup(Clone)") != null));
+        Host.Set(ServerManager.Instance, "m_url", "http://localhost:8888");
+        Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
+    }
+
+    [Fact]
     public void BeforeTheFirstBattleTheFixedRivalIsFoughtAtOnce()
     {
         GoToBattle(flowState: 1);

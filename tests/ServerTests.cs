@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using UI.Popup;
@@ -175,6 +177,18 @@ public class ServerTests : GameTest
         Server.SetNickname(name);
         Assert.True(RunUntil(() => Application.loadedLevelName == "PlayerMenu"));
         BattleManager.Instance.enabled = false;
+
+        // the empty-pool code fights a local ship too
+        var emptyPool = new HttpListener();
+        emptyPool.Prefixes.Add("http://localhost:8892/");
+        emptyPool.Start();
+        emptyPool.BeginGetContext(r => emptyPool.EndGetContext(r).Response.Close(Encoding.UTF8.GetBytes("2"), false), null);
+        Host.Set(Server, "m_url", "http://localhost:8892");
+        string local = Next<ServerManager.EnemyShipLoaded>(() => Server.FetchBattle(0)).enemyJSON;
+        emptyPool.Stop();
+        Host.Set(Server, "m_url", "http://localhost:8891");
+        Assert.Contains(local, Resources.LoadAll<TextAsset>("EnemyShips/").Select(t => t.text));
+        Assert.Null(Popup("Synch error"));
 
         // a reroll with no rival in the pool is free, also for the server
         int hard = PlayerData.hardCurrency;
