@@ -66,6 +66,7 @@ public class RerollTests : GameTest
     [Fact]
     public void TooLittleHardCurrencyKeepsTheRerollOffAndTheRival()
     {
+        AnotherPlayerInThePool();
         GoToBattle();
         Assert.True(RunUntil(RivalShown));
         string rival = TextOf("m_enemyNameText");

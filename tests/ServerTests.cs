@@ -57,6 +57,7 @@ public class ServerTests : GameTest
     /// <summary>Another device's player, signed in with a social id and named, straight on the stand-in.</summary>
     private static void OtherPlayer(string nickname)
     {
+        StartServer();
         Func<string, string, string> post = (action, form) => new HttpClient().PostAsync("http://localhost:8888/" + action,
             new StringContent(form)).Result.Content.ReadAsStringAsync().Result;
         var login = Newtonsoft.Json.Linq.JObject.Parse(post("AuthenticationServer", "loginType=facebook&deviceID=fb" + nickname + "&fbAuth=fb" + nickname));
