@@ -256,7 +256,7 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
         } else {
             string error = "Invalid nickname";
             int resultCode = Convert.ToInt32(result);
-            if (resultCode == 11) {
+            if (resultCode == ErrorCodeData.NICK_TAKEN) {
                 error = "Nickname taken";
             }
             NonPersistentSingleton<NicknamePrompt>.Instance.NameFailed(error);
@@ -1347,31 +1347,31 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
             switch (errorCode) {
                 // Code 17 restarts a guest login right away, without a popup. The doors are still
                 // opened below.
-                case 17:
+                case ErrorCodeData.FACEBOOK_ACCOUNT_DOES_NOT_EXIST:
                     GuestLogin();
                     break;
-                case 16:
+                case ErrorCodeData.BATTLE_ALREADY_REGISTERED:
                     popups.ShowWarningPopup("Battle registered", "Your Battle has been succesfully registered. Due to connection break you must relogin.", "Relogin", Login);
                     break;
-                case 13:
+                case ErrorCodeData.CONFIG_IS_OUTDATED:
                     popups.ShowWarningPopup("Config update", "Must reload shipyard to proceed", "Reload", Login);
                     break;
                 // Because of this case, INVALID_SESSION_CODE ("-1") never reaches a success
                 // callback through CreatePostRequest. The INVALID_SESSION_CODE checks inside the
                 // callbacks only matter if a callback is called by some other route.
-                case -1:
+                case ErrorCodeData.SESSION_NOT_FOUND_CODE:
                     popups.ShowWarningPopup("Session outdated", "Must reload shipyard to proceed", "Reload", Login);
                     break;
-                case 10:
-                case 11:
+                case ErrorCodeData.INVALID_NICK:
+                case ErrorCodeData.NICK_TAKEN:
                     return true;
-                case 3:
+                case ErrorCodeData.UNEXPECTED_SERVER_ERROR:
                     popups.ShowWarningPopup("Unexpected error", "Game server has experienced unexpected error, retry?", "Retry", ReAttemptRequest);
                     break;
-                case 14:
+                case ErrorCodeData.MAINTENANCE:
                     popups.ShowWarningPopup("Maintenance", "Server is currently under maintenance, we will be back shortly!", "Retry", ReAttemptRequest);
                     break;
-                case 15:
+                case ErrorCodeData.FACEBOOK_TOKEN_NOT_VALID:
                     popups.ShowWarningPopup("Facebook login failed", "It's possible facebook servers are down or your session has expired. Please try to reconnect with facebook in a moment", "OK", null);
                     break;
                 // Unknown codes end up here and ask for a relogin; an opponent search's
