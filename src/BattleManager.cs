@@ -321,7 +321,7 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 
 	private void InstantiateShip(string dataString, bool enemySide, bool isSupport)
 	{
-		Ship friend = Instantiate(m_shipPrefab) as Ship;
+		Ship friend = Instantiate(m_shipPrefab);
 		friend.isSupport = isSupport;
 		friend.side = enemySide ? ENEMY_SIDE : FRIEND_SIDE;
 		friend.LoadData(dataString);

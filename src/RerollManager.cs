@@ -109,7 +109,7 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
         // The support ship is counted once per support slot of the main ship's blueprint.
         int supports = bp.supportShipCount;
         
-        m_ship = Instantiate(m_shipPrefab) as Ship;
+        m_ship = Instantiate(m_shipPrefab);
         m_ship.LoadData(m_enemyData.main, true, true);
         m_enemyNameText.text = m_enemyData.playerName;
         m_enemyClassText.text = Localizer.Instance.Convert(m_ship.GetName());
@@ -129,7 +129,7 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
         // The support ship is built only to read its module mix, then destroyed.
         if (!string.IsNullOrEmpty(m_enemyData.support) && supports > 0)
         {
-            Ship support = Instantiate(m_shipPrefab) as Ship;
+            Ship support = Instantiate(m_shipPrefab);
             support.LoadData(m_enemyData.support, true, false);
             var supportDistribution = support.GetModuleDistributionData();
 
@@ -183,15 +183,13 @@ public class RerollManager : NonPersistentSingleton<RerollManager> {
         // screen aspect, plus 20% margin; a 10x6 grid on 16:9 gives max(5.625, 6)*1.2 = 7.2.
         float x = m_ship.gridSize.x;
         float y = m_ship.gridSize.y;
-        float aspect = (float)Screen.width / (float)Screen.height;
-        float yFix = x / aspect;
-        float xFix = y;
-        float awesomefix = (yFix > xFix ? yFix : xFix) * 1.2f;
-        float yAllignment = m_ship.gridSize.y;
+        float aspect = (float)Screen.width / Screen.height;
+        float heightForWidth = x / aspect;
+        float cameraSize = (heightForWidth > y ? heightForWidth : y) * 1.2f;
 
         // The camera sits below the ship by a third of the grid height.
-        m_camera.transform.position = new Vector3(0, -yAllignment/3, -15);
-        HOTween.To(m_camera, 0.5f, "orthographicSize", awesomefix);
+        m_camera.transform.position = new Vector3(0, -y/3, -15);
+        HOTween.To(m_camera, 0.5f, "orthographicSize", cameraSize);
     }
 
     private void Update()

@@ -67,9 +67,7 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
     public void ShareInFacebook(string caption, string spriteUrl, string linkName) {
         if (!Facebook.Unity.FB.IsLoggedIn) return;
 
-        string altMessage = caption;
-
-        Facebook.Unity.FB.FeedShare(string.Empty, new Uri("http://apps.facebook.com/" + Facebook.Unity.FB.AppId), linkName, altMessage, string.Empty, new Uri(spriteUrl));
+        Facebook.Unity.FB.FeedShare(string.Empty, new Uri("http://apps.facebook.com/" + Facebook.Unity.FB.AppId), linkName, caption, string.Empty, new Uri(spriteUrl));
     }
 
     public void FBImagePostCallback(Facebook.Unity.IResult result) { }
