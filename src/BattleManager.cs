@@ -321,18 +321,18 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 
 	private void InstantiateShip(string dataString, bool enemySide, bool isSupport)
 	{
-		Ship friend = Instantiate(m_shipPrefab);
-		friend.isSupport = isSupport;
-		friend.side = enemySide ? ENEMY_SIDE : FRIEND_SIDE;
-		friend.LoadData(dataString);
-		m_allShips.Add(friend);
+		Ship ship = Instantiate(m_shipPrefab);
+		ship.isSupport = isSupport;
+		ship.side = enemySide ? ENEMY_SIDE : FRIEND_SIDE;
+		ship.LoadData(dataString);
+		m_allShips.Add(ship);
 		if (enemySide)
 		{
-			m_enemies.Add(friend);
+			m_enemies.Add(ship);
 		}
 		else
 		{
-			m_allies.Add(friend);
+			m_allies.Add(ship);
 		}
 	}
 
@@ -686,9 +686,9 @@ public class BattleManager : BehaviourSingleton<BattleManager>
 		m_isPracticeMatch = isPractice;
 		m_battleSlot = slot;
 		m_originalPlayerData = ShipyardUI.Instance.GetShip(slot).GetOriginalData();
-		Ship shipd = ShipyardUI.Instance.GetSupport(slot);
+		Ship support = ShipyardUI.Instance.GetSupport(slot);
 		m_originalSupportData = null;
-		if (shipd != null)
+		if (support != null)
 		{
 			m_originalSupportData = Shipyard.Instance.GetSupportShipData(slot);
 		}

@@ -300,11 +300,11 @@ public class BlueprintUIHandler : MonoBehaviour{
 		for (int x = 0; x < m_editGrid.width; x++) {
 			for (int y = 0; y < m_editGrid.height; y++) {
                 EditorCell newEditorCell = Instantiate(m_emptyShell, new Vector3(x * multiplier, y * multiplier, 0), new Quaternion()) as EditorCell;
-                ModuleTypes m_moduleTypes = m_editGrid.grid[x + m_editGrid.width * y];
-				newEditorCell.cell = m_moduleTypes;
+                ModuleTypes moduleType = m_editGrid.grid[x + m_editGrid.width * y];
+				newEditorCell.cell = moduleType;
                 newEditorCell.pos = x + m_editGrid.width * y;
                 m_cells.Add(newEditorCell);
-                if (m_moduleTypes != ModuleTypes.Empty)
+                if (moduleType != ModuleTypes.Empty)
                 {
 					m_count++;
                 }

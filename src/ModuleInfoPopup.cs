@@ -315,9 +315,9 @@ public class ModuleInfoPopup : Popup
                 if (gun.fireMode == Gun.FireMode.Burst)
                 {
                     float burstTime = gun.attackSpeed * gun.burstFireCount + gun.burstDelay;
-                    float dps = gun.burstFireCount;
+                    float shotsPerBurst = gun.burstFireCount;
 
-                    data += "Fire Rate: " + Mathf.Floor(dps / burstTime * 10f) / 10f + " shots / second\n";
+                    data += "Fire Rate: " + Mathf.Floor(shotsPerBurst / burstTime * 10f) / 10f + " shots / second\n";
                 }
                 else
                 {

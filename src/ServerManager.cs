@@ -880,20 +880,20 @@ public class ServerManager : BehaviourSingleton<ServerManager> {
                         }
                     }
 
-                    var batteResult = new BattleRewardEvent();
-                    batteResult.softGain = softGain;
-                    batteResult.hardGain = hardGain;
-                    batteResult.experienceGain = experienceGain;
-                    batteResult.rating = rating;
-                    batteResult.enemyRating = enemyRating;
+                    var battleResult = new BattleRewardEvent();
+                    battleResult.softGain = softGain;
+                    battleResult.hardGain = hardGain;
+                    battleResult.experienceGain = experienceGain;
+                    battleResult.rating = rating;
+                    battleResult.enemyRating = enemyRating;
 
-                    batteResult.canSellShip = canSell;
-                    batteResult.shipSellHardReward = hardReward;
+                    battleResult.canSellShip = canSell;
+                    battleResult.shipSellHardReward = hardReward;
 
-                    batteResult.shipEmptied = shipEmptied;
-                    batteResult.hardFromEmptying = hardFromEmpty;
+                    battleResult.shipEmptied = shipEmptied;
+                    battleResult.hardFromEmptying = hardFromEmpty;
 
-                    EventManager.Send(batteResult);
+                    EventManager.Send(battleResult);
                 } else {
                     var cheaterReward = new BattleRewardEvent();
                     cheaterReward.cheater = true;
